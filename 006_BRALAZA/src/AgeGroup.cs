@@ -1,0 +1,11 @@
+namespace BRALAZA
+{
+    public enum AgeGroup
+    {
+        /// <summary>
+        /// The numeric values are fixed and may be persisted.
+        /// </summary>
+        Adult = 0,
+        Child = 1,
+    }
+}
