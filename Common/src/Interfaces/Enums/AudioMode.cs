@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Enums
+{
+    public enum AudioMode
+    {
+        Conventional,
+        Monaural,
+        Playback,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>Stored by name.</summary>
+    public enum ModuleId
+    {
+        Aud,
+        VROA,
+    }
+}

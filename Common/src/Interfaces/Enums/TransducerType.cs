@@ -1,0 +1,10 @@
+namespace Common.Interfaces.Enums
+{
+    public enum TransducerType
+    {
+        AC,
+        Bone,
+        FF,
+        TDH39,
+    }
+}
