@@ -187,6 +187,8 @@ namespace BRALAZA
         /// <summary>Speech signal.</summary>
         Speech = 0,
         /// <summary>Pure tone signal.</summary>
-        Tone = 1
+        Tone = 1,
+        /// <summary>Long-term average speech spectrum.</summary>
+        LongSpeechSpectrum = 2
     }
 }

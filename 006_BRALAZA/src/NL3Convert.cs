@@ -41,7 +41,7 @@ namespace BRALAZA
             // must each hold at least 19 values, one per third-octave frequency.
             double[] ronlyspl = new double[19];
             for (int i = 0; i < 19; i++)
-                ronlyspl[i] = audHL.ACHLTHOB[i] - redd[i];
+                ronlyspl[i] = audHL.ACHLTHOB[i] + redd[i];
 
             // The 19-point result is reduced to the HL frequency set, so the frequencies it is
             // paired with on the next line must be NL3Constants.HLFrequencyValues and no other

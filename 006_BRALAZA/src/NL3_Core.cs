@@ -53,8 +53,7 @@ namespace BRALAZA
                 this.ageMonths = 3;
                 this.ageGroup = AgeGroup.Child;
             }
-            // The date of birth is counted back from DateTime.Now, time of day included, whereas
-            // the date-of-birth constructor compares against DateTime.Today.
+            // The date of birth is counted back from DateTime.Now, time of day included.
             this.ageDOB = DateTime.Now.AddYears(-ageYears).AddMonths(-this.ageMonths);
 
             this.gender = gender;
@@ -148,7 +147,7 @@ namespace BRALAZA
             // The check compares against today's date. A birth time later today still passes,
             // because a DateTime with a time of day after midnight is greater than Today only if
             // it falls on a later date.
-            if (dateOfBirth > currentDateOnly)
+            if (dateOfBirth.Date > currentDateOnly)
             {
                 throw new ApiException(ApiErrorCode.InvalidDateOfBirth, "dateOfBirth Date of birth cannot be in the future.");
             }
@@ -282,7 +281,7 @@ namespace BRALAZA
             set
             {
                 DateTime currentDate = DateTime.Today;
-                if (value > currentDate)
+                if (value.Date > currentDate)
                 {
                     throw new ApiException(ApiErrorCode.InvalidDateOfBirth, "AgeDOB Date of birth cannot be in the future.");
                 }

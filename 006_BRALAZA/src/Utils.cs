@@ -19,9 +19,7 @@ namespace BRALAZA
                 throw new ApiException(ApiErrorCode.FrequencyValueMismatch, "Number of frequencies and values must match.");
             }
 
-            // Both frequencies are required, but the test only throws when neither is present, so
-            // an input with just one of them passes.
-            if (!freq.Contains(500) && !freq.Contains(2000))
+            if (!freq.Contains(500) || !freq.Contains(2000))
             {
                 throw new ApiException(ApiErrorCode.MissingRequiredFrequencies, "Values at 500 and 2000 Hz are required.");
             }
@@ -355,7 +353,7 @@ namespace BRALAZA
         internal static double[] CalculateRESR(double[] hlTOF, double[] abgTOF, int channels, Limiting limiting, NL3Module module)
         {
             double[] result = new double[19];
-            if (limiting == Limiting.Linear)
+            if (limiting == Limiting.None)
             {
                 for (int i = 0; i < 19; i++)
                 {
@@ -397,7 +395,7 @@ namespace BRALAZA
         internal static double[] CalculateSSPL(double[] hlTOF, double[] abgTOF, int channels, Limiting limiting, double[] recd, NL3Module module)
         {
             double[] result = new double[19];
-            if (limiting == Limiting.Linear)
+            if (limiting == Limiting.None)
             {
                 for (int i = 0; i < 19; i++)
                 {
@@ -614,7 +612,7 @@ namespace BRALAZA
             kappa = Math.Min(kappa, 1);
             binauralAdjustment = (k * kappa) / 2;
 
-            if (fittingType == FittingType.Monaural)
+            if (fittingType == FittingType.Unilateral)
             {
                 // Monaural fitting adds gain and binaural fitting removes the same amount.
                 return binauralAdjustment;
