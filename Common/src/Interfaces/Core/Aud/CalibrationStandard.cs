@@ -1,0 +1,8 @@
+namespace Common.Interfaces.Core.Aud
+{
+    public enum CalibrationStandard
+    {
+        Ansi,
+        Iso,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Core.Aud
+{
+    public interface IAudCore
+    {
+        IAudiometer Audiometer { get; }
+
+        ITransducerManager TransducerManager { get; }
+    }
+}

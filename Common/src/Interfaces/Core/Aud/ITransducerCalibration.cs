@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Core.Aud
+{
+    public interface ITransducerCalibration
+    {
+        CalibrationStandard Standard { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Common.Interfaces.Core.Common
+{
+    public enum AudiometerMode
+    {
+        Audiometer,
+        PlaybackControl,
+    }
+}

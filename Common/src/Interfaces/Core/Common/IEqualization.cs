@@ -1,0 +1,6 @@
+namespace Common.Interfaces.Core.Common
+{
+    public interface IEqualization
+    {
+    }
+}

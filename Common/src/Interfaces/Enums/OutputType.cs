@@ -1,0 +1,10 @@
+namespace Common.Interfaces.Enums
+{
+    public enum OutputType
+    {
+        Headphones,
+        Inserts,
+        Bone,
+        FreeField,
+    }
+}
