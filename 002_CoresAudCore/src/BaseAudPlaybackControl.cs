@@ -5,6 +5,7 @@ using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Pix;
 
 namespace Cores.AudCore
 {
@@ -22,7 +23,7 @@ namespace Cores.AudCore
         private double m_level;
         private double m_maxLevel;
         private bool m_isPlaying;
-        private Earside m_enabledOutput = Earside.Stereo;
+        private Earside m_enabledOutput = Earside.Binaural;
         #endregion //Fields
 
         #region Constructor
@@ -90,6 +91,7 @@ namespace Cores.AudCore
                 // sees one combined update instead of a partial state.
                 SuspendUpdate();
                 SetOutputType(value);
+                m_maxLevel = GetMaxOutputLevel();
                 ResumeUpdate(true);
             }
         }
@@ -117,6 +119,7 @@ namespace Cores.AudCore
                     // sides.
                     for (int i = 0; i < 2; i++)
                         Channels[i].SignalType = value;
+                    m_maxLevel = GetMaxOutputLevel();
                     ResumeUpdate(true);
                 }
             }
@@ -140,6 +143,7 @@ namespace Cores.AudCore
                     SuspendUpdate();
                     for (int i = 0; i < 2; i++)
                         Channels[i].Frequency = value;
+                    m_maxLevel = GetMaxOutputLevel();
                     ResumeUpdate(true);
                 }
             }
@@ -262,6 +266,8 @@ namespace Cores.AudCore
                 // Each output channel is paired with the input channel of the same index.
                 Channels[i].InputChannel = i;
             }
+            m_maxLevel = GetMaxOutputLevel();
+            m_isPlaying = true;
             ResumeUpdate(true);
         }
         #endregion
@@ -275,7 +281,7 @@ namespace Cores.AudCore
         {
             get
             {
-                return m_isPlaying;
+                return m_isPlaying && IsActive;
             }
         }
 
@@ -288,7 +294,7 @@ namespace Cores.AudCore
             SuspendUpdate();
             // A dual side writes the same equalization to both channels; otherwise only the
             // channel at the side's index is written.
-            if (earside.IsDualSide())
+            if (earside.IsBinaural())
             {
                 Channels[0].SetEqualization(equalization, 0, true);
                 Channels[1].SetEqualization(equalization, 0, true);
@@ -316,16 +322,16 @@ namespace Cores.AudCore
                 data.Threshold = threshold.Value;
             }
             
-            // The side is always Earside.Stereo here, so which branch runs depends only on what
-            // IsDualSide returns for Stereo.
-            if (Earside.Stereo.IsDualSide())
+            // The side is always Earside.Binaural here, so which branch runs depends only on what
+            // IsBinaural returns for Binaural.
+            if (Earside.Binaural.IsBinaural())
             {
                 Channels[0].Compression = data;
                 Channels[1].Compression = data;
             }
             else
             {
-                Channels[Earside.Stereo.Index()].Compression = data;
+                Channels[Earside.Binaural.Index()].Compression = data;
             }
             GC.KeepAlive(this);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Cores.CoreEx;
+using Pix;
 
 namespace Cores.AudCore
 {

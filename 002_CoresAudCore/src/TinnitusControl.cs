@@ -9,6 +9,7 @@ using System.Collections.Specialized;
 
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Pix;
 
 namespace Cores.AudCore
 {
@@ -237,7 +238,7 @@ namespace Cores.AudCore
         public virtual void Update()
         {
             {
-                UpdateLevels(Earside.Stereo);
+                UpdateLevels(Earside.Binaural);
             }
         }
 
@@ -321,6 +322,7 @@ namespace Cores.AudCore
             if (muxProducer != null)
             {
                 Module1.sr(muxProducer);
+                m_muxProducer = null;
             }
             GC.KeepAlive(this);
         }
@@ -349,11 +351,9 @@ namespace Cores.AudCore
 
                     double currentMaxOffset, maximumOffset;
                     int values, frequency;
-                    // maximumOffset is not reset between the two sides, so the right side's value
-                    // is the running maximum over both sides, never below the left side's value.
-                    maximumOffset = -1000;
                     for (index = 0; index < 2; index++)
                     {
+                        maximumOffset = -1000;
                         for (frequency = 0; frequency < transducer.Frequencies.Count; frequency++)
                         {
                             values = transducer.Frequencies[frequency];
@@ -413,7 +413,7 @@ namespace Cores.AudCore
                     // channel writes into a single update.
                     using ((_updater_ = new SuspendUpdate(m_audiometer)))
                     {
-                        UpdateLevels(Earside.Stereo);
+                        UpdateLevels(Earside.Binaural);
                     }
                 }
             }

@@ -6,6 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Pix;
 
 namespace Hardware.WinHardware
 {
@@ -66,11 +67,6 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
         return this.m_outputGainFilter;
     }
 
-    public override void Activate()
-    {
-        base.Activate();
-    }
-
     public override void Deactivate()
     {
         base.Deactivate();
@@ -87,6 +83,15 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
     }
 
     private void SetDeviceName()
+    {
+    }
+
+    // The engine objects are the base's; WinAudiometer holds nothing of its own to release.
+    private void DisposeManagedResources()
+    {
+    }
+
+    private void DisposeUnmanagedResources()
     {
     }
 

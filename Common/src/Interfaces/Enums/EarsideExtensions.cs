@@ -20,6 +20,12 @@ namespace Common.Interfaces.Enums
             return earside == Earside.Binaural;
         }
 
+        /// <summary>Whether the side is handled as both sides: anything but a single side.</summary>
+        public static bool IsLikeDualSide(this Earside earside)
+        {
+            return !earside.IsSingleSide();
+        }
+
         public static bool IsSingleSide(this Earside earside)
         {
             return earside == Earside.Left || earside == Earside.Right;
