@@ -9,6 +9,7 @@ namespace Examples
             switch (args.Length > 0 ? args[0] : null)
             {
                 case "nl3": return Nl3Example.Run(args);
+                case "audiometer": return AudiometerExample.Run(args);
                 default:
                     Console.Error.WriteLine("usage: examples (fitting FILE | nl3 DATE-OF-BIRTH FILE | audiometer ...)");
                     return 1;
