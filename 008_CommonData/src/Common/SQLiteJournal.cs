@@ -77,7 +77,7 @@ namespace Common.Data.Common
 			{
 				{ "guid", m_guid.ToString() },
 				{ "clientid", m_client.SqlId.ToString() },
-				{ "createdate", m_createDate.ToString("yyyy-MM-dd HH:mm:sss") },
+				{ "createdate", m_createDate.ToString("yyyy-MM-dd HH:mm:sss", System.Globalization.CultureInfo.InvariantCulture) },
 				{ "dataversion", m_dataVersion },
 				{ "data", data }
 			};
@@ -85,6 +85,8 @@ namespace Common.Data.Common
 
 		public void Save()
 		{
+			if (SQLiteDatabase.IsReadOnly || m_isReadOnly)
+				return;
 			m_dataVersion = CurrentDataVersion;
 
 			// The first save inserts a row and keeps its rowid; later saves update that row by id.

@@ -61,6 +61,8 @@ namespace Common.Data.Common
 			{ // Save as a new session
 				// Clearing the id and taking a new guid and date makes the code below insert a new
 				// row instead of overwriting the old one.
+				foreach (var ds in DataSets)
+					(ds as BaseDataSet).DatabaseId = null;
 				m_sqlId = null;
 				m_guid = Guid.NewGuid();
 				CreationDate = DateTime.Now;
@@ -89,6 +91,7 @@ namespace Common.Data.Common
 
 				IsModified = false;
 				OnPropertyChanged(nameof(Description));
+				return true;
 			}
 			catch(Exception e)
 			{ // Failed to save
@@ -101,7 +104,7 @@ namespace Common.Data.Common
 		{
 			{ "guid", m_guid.ToString() },
 			{ "clientid", ((SQLiteClient)Client).SqlId.ToString() },
-			{ "createdate", CreationDate.ToString("yyyy-MM-dd HH:mm:sss") },
+			{ "createdate", CreationDate.ToString("yyyy-MM-dd HH:mm:sss", System.Globalization.CultureInfo.InvariantCulture) },
 			{ "moduleid", ModuleId.ToString() },
 			{ "earside", Earside.ToString() },
 			{ "description", Description },

@@ -23,7 +23,7 @@ namespace Common.Data.SQLite
     /// <seealso cref="Common.Interfaces.Data.IClientData" />
     /// <seealso cref="Common.Interfaces.Data.IAddress" />
     /// <seealso cref="System.ComponentModel.INotifyPropertyChanged" />
-    internal class SQLiteClient : ClientData
+    internal class SQLiteClient : ClientData, IClient
     {
         #region Constants
 
@@ -293,11 +293,11 @@ namespace Common.Data.SQLite
                 "address1" => Address1,
                 "address2" => Address2,
                 "middlename" => MiddleName,
-                "createdate" => CreatedDate.ToString("yyyy-MM-dd HH:mm:sss"),
+                "createdate" => CreatedDate.ToString("yyyy-MM-dd HH:mm:sss", CultureInfo.InvariantCulture),
 
                 "gender" => ((int)Gender).ToString(),
                 "status" => IsActive ? "1" : "0",
-                "dateofbirth" => DateOfBirth is {} ? DateOfBirth.Value.ToString("yyyy-MM-dd HH:mm:sss") : "",
+                "dateofbirth" => DateOfBirth is {} ? DateOfBirth.Value.ToString("yyyy-MM-dd HH:mm:sss", CultureInfo.InvariantCulture) : "",
 
                 "mobilephone" => MobilePhone,
                 "ssn" => SSN,
@@ -403,6 +403,7 @@ namespace Common.Data.SQLite
             {
                 // The id column is not in s_columnNames, so the database assigns it and Insert
                 // returns it.
+                CreatedDate = DateTime.Now;
                 m_sqlId = SqlDb.Insert("clients",_GetData());
             }
             else
@@ -416,9 +417,6 @@ namespace Common.Data.SQLite
                 return false;
             }
             ClientId = (int)m_sqlId.Value;
-            // CreatedDate is changed after the row is written, so the stored createdate keeps the
-            // value from before this call.
-            CreatedDate = DateTime.Now;
             // Reading the row back keeps m_dataRow in step with what was stored, so a later Load
             // restores these values.
             m_dataRow = SqlDb.GetDataTable("select * from clients where id = " + m_sqlId).Rows[0];

@@ -355,6 +355,7 @@ namespace Common.Data.SQLite
         {
             // Each row becomes a client whose fields are copied at once, while its sessions and
             // journals are read later on first access.
+            m_clients.Clear();
             var dataTable = m_sqLiteEngine.GetDataTable("SELECT * FROM clients");
             // A null table leaves the list empty.
             if(dataTable != null)

@@ -57,6 +57,7 @@ namespace Common.Data.SQLite
 			m_typeMap[typeof(Guid?)]		= DbType.Guid;
 			m_typeMap[typeof(DateTime?)]	= DbType.DateTime;
 			m_typeMap[typeof(DateTimeOffset?)] = DbType.DateTimeOffset;
+			m_typeMap[typeof(DBNull)]		= DbType.Object;
 		}
 
         public SQLiteEngine(string filePath) : this() => Open(filePath);
@@ -321,7 +322,7 @@ namespace Common.Data.SQLite
 						int i2 = 0;
 						foreach (var val in data.Values)
 						{
-							object v = val;
+							object v = (object)val ?? DBNull.Value;
 							cmd.Parameters.Add(new SQLiteParameter('@' + i2.ToString(), m_typeMap[v.GetType()]) { Value = v });
 							++i2;
 						}
@@ -398,7 +399,7 @@ namespace Common.Data.SQLite
 					int i = 0;
 					foreach (var val in data.Values)
 					{
-						object v = val;
+						object v = (object)val ?? DBNull.Value;
 						cmd.Parameters.Add(new SQLiteParameter('@' + i.ToString(), m_typeMap[v.GetType()]) { Value = v });
 						++i;
 					}

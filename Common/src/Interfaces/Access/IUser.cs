@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Access
+{
+    /// <summary>A user of the program.</summary>
+    public interface IUser
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Common.Interfaces.Enums
+{
+    public enum ConnectionResult
+    {
+        Success,
+        Cancel,
+    }
+}

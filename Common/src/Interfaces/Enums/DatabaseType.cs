@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Enums
+{
+    public enum DatabaseType
+    {
+        SQLite,
+        /// <summary>a database file opened read-only</summary>
+        SingleFile,
+    }
+}
