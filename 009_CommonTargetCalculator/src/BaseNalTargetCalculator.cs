@@ -109,7 +109,7 @@ namespace Common.TargetCalculator {
 		/// Required measurement points are added (extrapolated if measurement points outside of lower/upper bounds)
 		/// Other measurement points are discarded (NAL formulas can't handle those)
 		/// </summary>
-		protected virtual void CalcReur(Earside earside = Earside.Both) {
+		protected virtual void CalcReur(Earside earside = Earside.Binaural) {
 			// Both ears are handled by recursing per side, so Index() is only called for a single
 			// ear.
 			if (earside.IsBinaural()) {
@@ -139,7 +139,7 @@ namespace Common.TargetCalculator {
 		/// Required measurement points are added (extrapolated if measurement points outside of lower/upper bounds)
 		/// Other measurement points are discarded (NAL formulas can't handle those)
 		/// </summary>
-		protected virtual void CalcRecd(Earside earside = Earside.Both) {
+		protected virtual void CalcRecd(Earside earside = Earside.Binaural) {
 			if (earside.IsBinaural()) {
 				CalcRecd(Earside.Left);
 				CalcRecd(Earside.Right);

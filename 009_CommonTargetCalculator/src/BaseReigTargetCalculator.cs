@@ -13,7 +13,7 @@ namespace Common.TargetCalculator
 	/// </summary>
 	abstract class BaseReigTargetCalculator : BaseTargetCalculator
 	{
-		public BaseReigTargetCalculator() : base( new List<FittingCurveType>() { FittingCurveType.REIG } )
+		public BaseReigTargetCalculator() : base( new List<FittingCurveType>() { FittingCurveType.Reig } )
 		{
 		}
 
@@ -21,7 +21,7 @@ namespace Common.TargetCalculator
 		{
 			switch ( fittingCurveType )
 			{
-				case FittingCurveType.REIG:
+				case FittingCurveType.Reig:
 					return CalculateTargetREIG( earside );
 
 				default:

@@ -101,6 +101,8 @@ namespace Common.TargetCalculator
 					m_settings.FittingOutputSettings.PropertyChanged += OnFittingOutputSettingsPropertyChanged;
 				}
 
+				UpdateHearingAidSetting();
+
 				if ( !IsSuppressed )
 				{
 					UpdateTargets();
@@ -110,7 +112,7 @@ namespace Common.TargetCalculator
 
 		public FittingSettings FittingSettings
 		{
-			get => m_settings;
+			get => Settings as FittingSettings;
 			set => Settings = value;
 		}
 
@@ -518,6 +520,11 @@ namespace Common.TargetCalculator
 				( m_settings as PropertyChangeHelper ).PropertyChanged -= OnSettingsPropertyChanged;
 				m_settings.FittingClientSettings.PropertyChanged -= OnFittingClientSettingsPropertyChanged;
 				m_settings.FittingOutputSettings.PropertyChanged -= OnFittingOutputSettingsPropertyChanged;
+			}
+
+			for ( int i = 0; i < m_hearingAidSettings.Length; i++ )
+			{
+				ReplaceProperty( null, ref m_hearingAidSettings[i], OnFittingHearingAidSettingsPropertyChanged );
 			}
 		}
 		#endregion

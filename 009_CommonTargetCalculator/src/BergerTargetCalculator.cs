@@ -28,7 +28,7 @@ namespace Common.TargetCalculator
 
 			// Bone-conduction thresholds are looked up directly by transducer type, independently
 			// of the Transducer used for the air audiogram.
-			AudiometryCurveData commonBoneConductionCurve = m_dataSet.FirstOrDefault( n => n.TransducerData?.Transducer?.Type == TransducerType.BoneConduction &&
+			AudiometryCurveData commonBoneConductionCurve = m_dataSet.FirstOrDefault( n => n.TransducerData?.Transducer?.Type == TransducerType.Bone &&
 																						   n.Earside == earside &&
 																						   n.ThresholdType == ThresholdType.Threshold );
 
@@ -91,9 +91,9 @@ namespace Common.TargetCalculator
 
 				if ( boneConductionDataPoint != null && boneConductionDataPoint.Status.CanUseForFitting() )
 				{
-					// Example: air 60, bone 20 gives 60 - 4 = 56 (> 3), added to gain 60/1.5 = 40
-					// at 2000 Hz for 96.
-					double al = dataPoint.Level - boneConductionDataPoint.Level / 5;
+					// Example: air 60, bone 20 gives (60 - 20) / 5 = 8 (> 3), added to gain 60/1.5 = 40
+					// at 2000 Hz for 48.
+					double al = ( dataPoint.Level - boneConductionDataPoint.Level ) / 5;
 					if ( al > 3 )
 					{
 						gain += al;

@@ -18,7 +18,7 @@ namespace Common.TargetCalculator
 		public override FittingPrescriptionType FittingType => FittingPrescriptionType.External;
 
 		#region ICustomTargetCalculator implementation
-		public string Name { get; set; }
+		public new string Name { get; set; }
 
 		public ICustomTargetCalculator.CalculateDelegate Calculate { get; set; }
 
@@ -34,10 +34,10 @@ namespace Common.TargetCalculator
 			switch ( fittingCurveType )
 			{
 				case FittingCurveType.REOG:
-				case FittingCurveType.REIG:
-				case FittingCurveType.REAG:
+				case FittingCurveType.Reig:
+				case FittingCurveType.Reag:
 				case FittingCurveType.RECD:
-				case FittingCurveType.REAR:
+				case FittingCurveType.Reag2Ao:
 				case FittingCurveType.RESS:
 				case FittingCurveType.IRIG:
 				case FittingCurveType.IRSS:

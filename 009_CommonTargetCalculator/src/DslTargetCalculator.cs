@@ -6,14 +6,12 @@ using System.Reflection;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Data.Aud.Audiometry;
-using Common.Data.Aud.Common;
 using Common.Fitting;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
-using Seldavex.MvvmTools.Helpers.DependencyInjection;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.TargetCalculator

@@ -3,7 +3,6 @@ using System.Linq;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
-using Seldavex.MvvmTools.Helpers.DependencyInjection;
 
 namespace Common.TargetCalculator
 {

@@ -12,6 +12,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
 using Common.SuiteTools;
+using NalNlTools;
 
 namespace Common.TargetCalculator
 {
@@ -30,8 +31,8 @@ namespace Common.TargetCalculator
         private const double THRESHOLD_UPPER_LIMIT = 130d;
         private static readonly FittingCurveType[] c_allTargets = new[]
         {
-            FittingCurveType.Reur,
-            FittingCurveType.Recd,
+            FittingCurveType.PredictedReug,
+            FittingCurveType.PredictedRecd,
             FittingCurveType.Reig,
             FittingCurveType.Reag,
             FittingCurveType.Reag2Ao,
@@ -55,8 +56,8 @@ namespace Common.TargetCalculator
                 FittingCurveType.SpeechOGramMappingArea,
                 FittingCurveType.Reag2Ao,
                 FittingCurveType.Reag55A2,
-                FittingCurveType.Recd,
-                FittingCurveType.Reur,
+                FittingCurveType.PredictedRecd,
+                FittingCurveType.PredictedReug,
                 FittingCurveType.AcAudiogram,
                 FittingCurveType.UclAudiogram,
                 FittingCurveType.Tcc2ccGain,
@@ -298,10 +299,10 @@ namespace Common.TargetCalculator
                 // The cached RECD and REUR arrays are filled for both ears at once, so a missing
                 // value on either side triggers a full recalculation.
                 if (m_internalRecd[0] == null || m_internalRecd[1] == null)
-                    CalcRecd(Earside.Both);
+                    CalcRecd(Earside.Binaural);
 
                 if (m_internalReur[0] == null || m_internalReur[1] == null)
-                    CalcReur(Earside.Both);
+                    CalcReur(Earside.Binaural);
 
                 // The client's own REUR and RECD are pushed as client data, so the gain calls
                 // below use them instead of the library's age-based predictions.
@@ -348,7 +349,7 @@ namespace Common.TargetCalculator
                         var dummyArray19 = new double[19];
                         NalNl2Imports.Speech_o_Gram_NL2(gain19, gain19Max, gain19Min, dummyArray19, thresholds9, hal,
                             inputLevel, limit, count,
-                            referencePosition, referenceOrientation, xoverAd9, hearingAidNumber);
+                            referenceOrientation, referencePosition, xoverAd9, hearingAidNumber);
                         // This curve is drawn 10 dB above the library's speech-o-gram values; the
                         // same offset is applied to the line, its maximum and its minimum.
                         if (fittingCurveType == FittingCurveType.Reag55A2)
@@ -924,7 +925,7 @@ namespace Common.TargetCalculator
 
         private IList<FittingPoint> UclAudiogramInSpl(Earside earside)
         {
-            return MakeSplAudiogram(m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Limit));
+            return MakeSplAudiogram(m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.UCL));
         }
 
         /// <summary>
@@ -946,10 +947,10 @@ namespace Common.TargetCalculator
                 case FittingCurveType.Reag55A2:
                     return GetTarget(earside, inputLevel, fittingCurveType);
 
-                case FittingCurveType.Recd:
+                case FittingCurveType.PredictedRecd:
                     return GetPredictedRecd(earside);
 
-                case FittingCurveType.Reur:
+                case FittingCurveType.PredictedReug:
                     return GetPredictedReur();
 
                 case FittingCurveType.AcAudiogram:

@@ -1,0 +1,8 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum FittingLanguage
+    {
+        English,
+        Chinese,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum HiCompressionSpeed
+    {
+        Fast,
+        Medium,
+        Slow,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum HiDepth
+    {
+        CanalHa1,
+        CanalHa2,
+        FlushHa2,
+    }
+}

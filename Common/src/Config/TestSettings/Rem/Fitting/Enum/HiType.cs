@@ -1,0 +1,13 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum HiType
+    {
+        CIC,
+        ITC,
+        BTND,
+        ITE,
+        BTE,
+        RIC,
+        Unknown,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum NalCouplerTargetType
+    {
+        Male,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Config.TestSettings.Rem.Fitting.Enum
+{
+    public enum NalLimiting
+    {
+        Off,
+        On,
+        Nl3,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Enums
+{
+    public enum FittingModuleType
+    {
+        None,
+    }
+}
