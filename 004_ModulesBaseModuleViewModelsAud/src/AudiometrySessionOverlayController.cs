@@ -98,7 +98,8 @@ Colors.Peru
         {
             m_overlayAudiogramCurveViewModels.Clear();
             // Setting the list to null is what makes LoadOverlaySessions rebuild it; while it is
-            // not null, loading returns at once.
+            // not null, loading returns at once. The old overlays are disposed first.
+            m_overlaySessionViewModels?.ToList().ForEach(viewModel => viewModel.Dispose());
             m_overlaySessionViewModels = null;
             LoadOverlaySessions();
             OnPropertyChanged(nameof(OverlaySessionViewModels));
@@ -183,7 +184,7 @@ Colors.Peru
                         {
                             // Highlight is passed to every curve of the session, so previewing a
                             // session marks all of its curves.
-                            curveViewModel.CurveViewModel.IsHighlighted = audiometrySessionOverviewModel.IsHighlighted;
+                            curveViewModel.AudiogramCurveViewModel.IsHighlighted = audiometrySessionOverviewModel.IsHighlighted;
                         }
 
                         break;

@@ -52,6 +52,7 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
 
     protected void UpdateCurves()
     {
+        m_curves.Clear();
         foreach (var dataSet in m_session.Where(d => d.TestId == m_testId))
         {
             if (dataSet is AudiometryDataSet audiometryDataSet)
@@ -60,7 +61,7 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
                 {
                     // Gray is the start colour; the controller sets OverrideColor right after
                     // creation to give the session its overlay colour.
-                    m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(data, m_audSettings) {Color = Colors.Gray}));
+                    m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(data, m_audSettings) {Color = m_overrideColor ?? Colors.Gray}));
                 }
             }
         }
@@ -68,13 +69,13 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
 
     private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
     {
-        // Only a Reset rebuilds curves. New curves are added to the old ones without clearing them
-        // and get no override colour, and the controller does not handle a Curves change.
-        if (agrs.Action == NotifyCollectionChangedAction.Reset)
-        {
-            UpdateCurves();
-            OnPropertyChanged(nameof(Curves));
-        }
+        // Any change rebuilds the curves; a visible overlay is hidden and shown again so the
+        // controller swaps its old curves for the new ones.
+        var isVisible = IsVisible;
+        IsVisible = false;
+        UpdateCurves();
+        OnPropertyChanged(nameof(Curves));
+        IsVisible = isVisible;
     }
 
     #region Properties
@@ -152,7 +153,7 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
             foreach (var curve in m_curves)
             {
                 // A null colour is passed on to every curve as well.
-                curve.CurveViewModel.Color = m_overrideColor;
+                curve.AudiogramCurveViewModel.Color = m_overrideColor;
             }
 
             OnPropertyChanged(nameof(OverrideColor));

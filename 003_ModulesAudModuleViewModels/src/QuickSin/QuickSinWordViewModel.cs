@@ -12,11 +12,10 @@ namespace Modules.AudModule.ViewModels.QuickSin
     {
         public QuickSinWordViewModel(string text, int index, bool isScoreable, QuickSinSentenceData sentenceData)
         {
-            m_sentenceData = sentenceData;
-
             Text = text;
             Index = index;
             IsScoreable = isScoreable;
+            SentenceData = sentenceData;
         }
 
         private QuickSinSentenceData m_sentenceData;
@@ -40,7 +39,7 @@ namespace Modules.AudModule.ViewModels.QuickSin
             get { return m_sentenceData; }
             set
             {
-                if (SetProperty(value, ref m_sentenceData))
+                if (ReplaceProperty(value, ref m_sentenceData, OnSentenceDataPropertyChanged))
                 {
                     // A null sentence leaves the word unscored; otherwise the stored score for
                     // Index is read again whenever the sentence object is replaced.

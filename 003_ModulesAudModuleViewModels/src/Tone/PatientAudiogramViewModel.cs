@@ -8,7 +8,6 @@ namespace Modules.AudModule.ViewModels.Tone
     using Common.Config.TestSettings.Aud;
     using Common.Config.TestSettings.Aud.ToneAudiometry;
     using Common.Data.Aud.Audiometry;
-    using Common.Data.Aud.Common;
     using Common.Data.Tinnitus;
     using Common.Interfaces.Data;
     using Common.Interfaces.Data.Aud.Audiometry;
@@ -18,7 +17,6 @@ namespace Modules.AudModule.ViewModels.Tone
     using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
     using Seldavex.MvvmTools.Collections;
     using Seldavex.MvvmTools.Collections.Interfaces;
-    using Seldavex.MvvmTools.DataAccess.Interfaces;
     using Seldavex.MvvmTools.Helpers.Implementations;
     using Seldavex.MvvmTools.Helpers.Interfaces;
     using Views.Tone;
@@ -98,6 +96,20 @@ namespace Modules.AudModule.ViewModels.Tone
 
         private readonly List<Color> m_overlayColors;
 
+        public PatientAudiogramViewModel(IModuleController moduleController)
+        {
+            m_moduleController = moduleController;
+            AudSettings = moduleController.SettingsManager.GetSetting<AudSettings>();
+            GeneralSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
+            TinnitusPoints = new AsyncObservableCollection<TinnitusPoint>();
+            m_audioSymbolsViewModel = new AudioSymbolsViewModel();
+            m_filteredAudiogramCurveData = new FilteredObservableCollection<AudiometryCurveData>();
+            m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_filteredAudiogramCurveData, CreateAudiogramCurveViewModel);
+            m_sessionOverlayController = new AudiometrySessionOverlayController(moduleController);
+            m_sessionOverlayController.PropertyChanged += (sender, args) => OnPropertyChanged(args.PropertyName);
+            m_audiogramGraphViewModels = new[] { new AudiogramGraphViewModel(Earside.Left, this), new AudiogramGraphViewModel(Earside.Right, this), new AudiogramGraphViewModel(Earside.Binaural, this) };
+            ShowAudiograms = true;
+        }
 
         private bool m_showAudioghrams;
 
