@@ -1,6 +1,8 @@
 using System.Windows;
 using Common.Config;
+using Common.Data.SQLite;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Data;
 using Common.Interfaces.Dialogs;
 using Seldavex.MvvmTools.Services;
 
@@ -15,8 +17,17 @@ namespace Suite
             var configuration = new Configuration();
             SeldavexServiceProvider.Register<IConfiguration>(configuration);
             SeldavexServiceProvider.Register<IDialogService>(new DialogService());
+            var database = new SQLiteDatabase();
+            database.Connect();
+            SeldavexServiceProvider.Register<IDatabase>(database);
             MainWindow = new MainWindow();
             MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            SeldavexServiceProvider.ResolveOrDefault<IDatabase>()?.Dispose();
+            base.OnExit(e);
         }
     }
 }
