@@ -8,6 +8,7 @@ namespace Examples
         {
             switch (args.Length > 0 ? args[0] : null)
             {
+                case "fitting": return FittingExample.Run(args);
                 case "nl3": return Nl3Example.Run(args);
                 case "audiometer": return AudiometerExample.Run(args);
                 default:

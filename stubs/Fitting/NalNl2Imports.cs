@@ -62,7 +62,7 @@ namespace NalNlTools
         {
             double[] reur19 = new double[19];
             GetREURindiv(reur19, dataType, dateOfBirth, direction, mic);
-            Fill(reur, EarTables.Frequencies9.Select(f => reur19[Array.IndexOf(EarTables.Frequencies19, f)]).ToArray());
+            Fill(reur, To9(reur19));
         }
 
         public static void SetREURindiv(double[] reur, int dataType, int dateOfBirth, int direction, int mic) => s_reur = reur?.ToArray();
@@ -79,7 +79,7 @@ namespace NalNlTools
         {
             double[] redd19 = new double[19];
             GetREDDindiv(redd19, dataType);
-            Fill(redd, EarTables.Frequencies9.Select(f => redd19[Array.IndexOf(EarTables.Frequencies19, f)]).ToArray());
+            Fill(redd, To9(redd19));
         }
 
         public static void RealEarInsertionGain_NL2(double[] reig, double[] ac, double[] bc, int level, int limit, int channels, int direction, int mic, double[] acOther, int noOfAids)
@@ -143,6 +143,8 @@ namespace NalNlTools
             }
             return result;
         }
+
+        private static double[] To9(double[] values19) => EarTables.Frequencies9.Select(f => EarTables.At(EarTables.Frequencies19, values19, f)).ToArray();
 
         private static void Fill(double[] target, double[] values) => Array.Copy(values, target, target.Length);
     }
