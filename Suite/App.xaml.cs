@@ -1,9 +1,14 @@
+using System;
 using System.Windows;
 using Common.Config;
 using Common.Data.SQLite;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Data;
 using Common.Interfaces.Dialogs;
+using Common.Interfaces.Enums;
+using Cores.Core.Aud;
+using Hardware.WinHardware;
 using Seldavex.MvvmTools.Services;
 
 namespace Suite
@@ -14,18 +19,25 @@ namespace Suite
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            var configuration = new Configuration();
+            var configuration = new Configuration(null, true);
             SeldavexServiceProvider.Register<IConfiguration>(configuration);
             SeldavexServiceProvider.Register<IDialogService>(new DialogService());
             var database = new SQLiteDatabase();
             database.Connect();
             SeldavexServiceProvider.Register<IDatabase>(database);
+            var soundCard = new SoundCardHardware("SoundCard", null);
+            soundCard.Options["DemoDevice"] = "true";
+            soundCard.Transducers.Add(new Transducer("TDH39", TransducerType.AC, new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 }));
+            var audiometer = new WinAudiometer(soundCard, IntPtr.Zero);
+            audiometer.Activate();
+            SeldavexServiceProvider.Register<IAudCore>(new AudCore(audiometer));
             MainWindow = new MainWindow();
             MainWindow.Show();
         }
 
         protected override void OnExit(ExitEventArgs e)
         {
+            SeldavexServiceProvider.ResolveOrDefault<IAudCore>()?.Audiometer.Dispose();
             SeldavexServiceProvider.ResolveOrDefault<IDatabase>()?.Dispose();
             base.OnExit(e);
         }
