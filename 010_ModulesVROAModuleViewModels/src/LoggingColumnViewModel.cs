@@ -1,7 +1,6 @@
 using Common.Interfaces.Enums;
 using System;
 using System.Collections.Generic;
-using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text;
 using Seldavex.MvvmTools.Collections;

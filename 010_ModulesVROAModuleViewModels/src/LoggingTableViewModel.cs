@@ -4,7 +4,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Settings.SuiteSettings;
 
 namespace Modules.VROAModule.ViewModels
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using Common.Interfaces.Analysis;
 using Common.SettingsUi;
 using Common.Interfaces.Enums;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
@@ -9,7 +8,7 @@ using Common.Interfaces.Setup;
 using Common.Interfaces.ModuleInterface;
 using Modules.VROAModule.ViewModels.Setup;
 using Seldavex.MvvmTools.Converters;
-using Modules.AudBaseModule.ViewModels;
+using Modules.BaseModule.ViewModels.Aud;
 using Modules.VROAModule.Views;
 
 using System.Windows;

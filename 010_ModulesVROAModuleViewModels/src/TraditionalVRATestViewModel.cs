@@ -11,7 +11,7 @@ using Common.SuiteTools;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.AudBaseModule.ViewModels;
+using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.VROAModule.ViewModels.Playlist;
 using Modules.VROAModule.Views;

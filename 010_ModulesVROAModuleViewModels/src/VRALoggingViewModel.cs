@@ -358,7 +358,7 @@ namespace Modules.VROAModule.ViewModels
         // These flags are computed once per build, so adding the first binaural point needs a
         // rebuild to make its columns appear.
         bool haveBinAC = this.GetLogData(Earside.Binaural, TransducerType.AC)?.Points?.Any<VRAPoint>() == true;
-        bool haveBinBC = this.GetLogData(Earside.Binaural, TransducerType.BC)?.Points?.Any<VRAPoint>() == true;
+        bool haveBinBC = this.GetLogData(Earside.Binaural, TransducerType.Bone)?.Points?.Any<VRAPoint>() == true;
         bool haveBinFF = this.GetLogData(Earside.Binaural, TransducerType.FF)?.Points?.Any<VRAPoint>() == true;
         foreach (List<int> frequencies in list3)
         {

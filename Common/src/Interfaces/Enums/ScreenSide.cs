@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>The reward screen (or toy) beside the child.</summary>
+    public enum ScreenSide
+    {
+        Left,
+        Right,
+    }
+}
