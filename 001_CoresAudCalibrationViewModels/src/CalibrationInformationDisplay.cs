@@ -3,8 +3,7 @@ using Seldavex.MvvmTools.Services;
 namespace Cores.AudCalibration.ViewModels
 {
     /// <summary>
-    /// Display strings for the report header, rebuilt by UpdateCalibrationInformation;
-    /// NextCalibration is left unchanged when the selected calibration has no expiration months.
+    /// Display strings for the report header, rebuilt by UpdateCalibrationInformation.
     /// </summary>
     public class CalibrationInformationDisplay
     {

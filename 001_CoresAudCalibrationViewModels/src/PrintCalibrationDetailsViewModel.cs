@@ -213,8 +213,6 @@ namespace Cores.AudCalibration.ViewModels
 
         private void UpdateCalibrationInformation()
         {
-            // Assumes the selected calibration is a TransducerCalibration; otherwise cal is null
-            // and the reads below throw.
             var cal = TransducerCalibration;
             if (InformationDisplay == null)
                 InformationDisplay = new CalibrationInformationDisplay();
@@ -227,7 +225,8 @@ namespace Cores.AudCalibration.ViewModels
             // Example: calibrated on 15 March with 12 expiration months gives next due 15 March
             // the following year; AddMonths clamps to month end, so 31 Jan plus 1 month gives 28
             // or 29 Feb.
-            if (this.CalibrationDataViewModel.ExpirationMonths.HasValue)
+            InformationDisplay.NextCalibration = null;
+            if (this.CalibrationDataViewModel?.ExpirationMonths != null)
             {
                 InformationDisplay.NextCalibration = cal.GetTime().AddMonths(this.CalibrationDataViewModel.ExpirationMonths.Value).ToShortDateString();
             }
@@ -237,7 +236,7 @@ namespace Cores.AudCalibration.ViewModels
 
         private void UpdateCalibrationResults()
         {
-            if (m_transducerCalibration != null && !ShowAllCalibrationsTable)
+            if (TransducerCalibration != null && !ShowAllCalibrationsTable)
             {
                 System.Collections.Generic.Dictionary<Earside, IDictionary<SignalType, IDictionary<int, double>>> calibrations =
                     TransducerCalibration.Calibrations;
@@ -250,13 +249,7 @@ namespace Cores.AudCalibration.ViewModels
                 // With a single ear the left table gets no heading, since there is nothing to tell
                 // apart.
                 m_calInfo[(int)Earside.Left] = BuildCal(left.Value, calibrations.Count == 1 ? null : EnumLocalizationConverter.Convert(Earside.Left));
-
-                // Always true once calibrations is non-empty; BuildCal returns null when no Right
-                // entry exists, leaving the right table empty.
-                if (calibrations.Count >= 1)
-                {
-                    m_calInfo[(int)Earside.Right] = BuildCal(right.Value, EnumLocalizationConverter.Convert(Earside.Right));
-                }
+                m_calInfo[(int)Earside.Right] = BuildCal(right.Value, EnumLocalizationConverter.Convert(Earside.Right));
             }
         }
 
