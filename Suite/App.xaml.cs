@@ -7,6 +7,7 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Data;
 using Common.Interfaces.Dialogs;
 using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
 using Cores.Core.Aud;
 using Hardware.WinHardware;
 using Seldavex.MvvmTools.Services;
@@ -27,10 +28,20 @@ namespace Suite
             SeldavexServiceProvider.Register<IDatabase>(database);
             var soundCard = new SoundCardHardware("SoundCard", null);
             soundCard.Options["DemoDevice"] = "true";
-            soundCard.Transducers.Add(new Transducer("TDH39", TransducerType.AC, new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 }));
+            var frequencies = new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
+            var headphones = new Transducer("TDH39", TransducerType.AC, frequencies);
+            soundCard.Transducers.Add(headphones);
+            // The demo device's calibration: no offset on either side.
+            var calibration = new TransducerCalibration(headphones, soundCard.HardwareId, CalibrationStandard.Iso, DateTime.Today, "DEMO", "DEMO");
+            foreach (int frequency in frequencies)
+            {
+                calibration.SetOffset(Earside.Left, SignalType.Tone, frequency, 0);
+                calibration.SetOffset(Earside.Right, SignalType.Tone, frequency, 0);
+            }
             var audiometer = new WinAudiometer(soundCard, IntPtr.Zero);
             audiometer.Activate();
             SeldavexServiceProvider.Register<IAudCore>(new AudCore(audiometer));
+            SeldavexServiceProvider.Register<IModuleController>(new ModuleController(configuration.SettingsManager, database));
             MainWindow = new MainWindow();
             MainWindow.Show();
         }

@@ -1,4 +1,7 @@
 using System.Windows;
+using System.Windows.Controls;
+using Cores.AudCalibration.ViewModels;
+using Cores.AudCalibration.Views;
 
 namespace Suite
 {
@@ -8,6 +11,7 @@ namespace Suite
         public MainWindow()
         {
             InitializeComponent();
+            Screens.Items.Add(new TabItem { Header = "Calibration", Content = new CalibrationInfoView { DataContext = new CalibrationInfoViewModel() } });
         }
     }
 }
