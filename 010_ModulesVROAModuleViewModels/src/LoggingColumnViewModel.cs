@@ -202,6 +202,7 @@ namespace Modules.VROAModule.ViewModels
             var cell = FindCell(point.Level);
 
             cell?.SetPoint(point);
+            m_lastResult = (point.Level, point.Result);
 
             UpdateMinResult();
         }
@@ -218,12 +219,13 @@ namespace Modules.VROAModule.ViewModels
                 .OrderByDescending(p => p.CreatedTime);
         }
 
-        public VRAPoint DeleteLastPoint()
+        /// <summary>Deletes the given point if it is the column's newest scored one; returns it, else null.</summary>
+        public VRAPoint DeleteLastPoint(VRAPoint point)
         {
             var allPhysScoredPoints = EnumerateLastPoints();
             var lastPoint = allPhysScoredPoints.FirstOrDefault();
 
-            if (lastPoint == null)
+            if (lastPoint == null || lastPoint != point)
             {
                 return null;
             }

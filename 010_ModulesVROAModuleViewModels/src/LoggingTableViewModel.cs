@@ -114,7 +114,7 @@ namespace Modules.VROAModule.ViewModels
                 // New cell appeared, make sure all columns have the same level cells.
                 foreach (var c in Columns)
                 {
-                    c.EnsureCells(point.Level);
+                    c.EnsureCells(Math.Round(point.Level));
                 }
             }
         }
@@ -123,11 +123,9 @@ namespace Modules.VROAModule.ViewModels
         {
             var column = Columns.FirstOrDefault(c => c.Equals(point.Frequency, point.Earside, point.TransducerType));
 
-            // Levels compare exactly here, unlike the rounded lookup in FindCell.
-            if (column?.Cells.FirstOrDefault(c => (c.Level == point.Level)) != null)
+            if (column?.FindCell(point.Level) != null)
             {
-                column.DeleteLastPoint();
-                return true;
+                return column.DeleteLastPoint(point.VRAPoint) != null;
             }
             return false;
 

@@ -527,7 +527,7 @@ namespace Modules.VROAModule.ViewModels
         /// </summary>
         private bool DeletePoint(LoggingPointViewModel point)
         {
-            if (point.Earside != Earside)
+            if (point.Earside != Earside && !point.Earside.IsBinaural())
             {
                 return false;
             }
@@ -572,14 +572,14 @@ namespace Modules.VROAModule.ViewModels
                 // so the change gets saved.
                 audiogram.ExtraData = audiogram.ExtraData ?? new VRALogData(earside, audiogram.TransducerType);
                 audiogram.IsModified = true;
-                var data = audiogram.ExtraData as VRALogData;
+                var data = audiogram.ExtraData as ViewModels.VRALogData;
                 data.Points = data.Points ?? new List<VRAPoint>();
             }
             return audiogram;
         }
 
-        private VRALogData GetLogData(Earside earside, bool create = false) =>
-            GetAudiometryCurveData(earside, create)?.ExtraData as VRALogData;
+        private ViewModels.VRALogData GetLogData(Earside earside, bool create = false) =>
+            GetAudiometryCurveData(earside, create)?.ExtraData as ViewModels.VRALogData;
 
         public void LogPoint(VRAResult result, bool alreadyScored = false)
         {
@@ -612,21 +612,17 @@ namespace Modules.VROAModule.ViewModels
 
             if (replace && m_lastLogPoint.HasValue)
             {
-                // Replacement applies only at the same frequency and level. Otherwise the new
-                // point is added as a separate entry.
-                if (m_lastLogPoint.Value.Equals(frequency, Level))
+                // Replacement applies only at the same frequency, level, ear and transducer.
+                // Otherwise the new point is added as a separate entry.
+                if (m_lastLogPoint.Value.Equals(frequency, Level, earside, transducerType))
                 {
-                    if (DeletePoint(m_lastLogPoint.Value))
+                    // The old entry always leaves the log; its audiogram point only if it was
+                    // scored by it (a point the audiogram stored just now stays).
+                    if (!alreadyScored && m_lastLogPoint.Value.Result.CanScore())
                     {
-                        // The log entry is removed only when the matching scored point was
-                        // deleted.
-                        logData.Points.RemoveAt(logData.Points.Count - 1);
-                        replace = true;
+                        DeletePoint(m_lastLogPoint.Value);
                     }
-                    else
-                    {
-                        replace = true;
-                    }
+                    logData.Points.RemoveAt(logData.Points.Count - 1);
                 }
                 else
                 {
@@ -656,13 +652,12 @@ namespace Modules.VROAModule.ViewModels
 
         private void DeleteLastLogPoint()
         {
-            // With the logging window open, the view model handles the undo. Otherwise the stored
-            // log is trimmed, but only when its last entry is this point.
+            // With the logging window open, its view model undoes a scored point of its table.
+            // Otherwise the stored log is trimmed, but only when its last entry is this point.
             if (m_lastLogPoint is LoggingPointViewModel lastLogPoint)
             {
-                if (m_loggingViewModel != null)
+                if (m_loggingViewModel != null && m_loggingViewModel.DeleteLastLogPoint(lastLogPoint))
                 {
-                    m_loggingViewModel.DeleteLastLogPoint(lastLogPoint);
                     m_lastLogPoint = null;
                 }
                 else
@@ -675,6 +670,7 @@ namespace Modules.VROAModule.ViewModels
                         {
                             logData.Points.Remove(lastLoggedPoint);
                             m_lastLogPoint = null;
+                            m_loggingViewModel?.Update();
                         }
                     }
                 }

@@ -429,7 +429,10 @@ namespace Modules.VROAModule.ViewModels
     public void ReplaceLastLogPoint(LoggingPointViewModel point)
     {
       LoggingTableViewModel table = this.FindTable(point);
-      if (table != null)
+      // An NST point is in no column, only in the NST list.
+      if (point.IsNst)
+        this.BuildNstTable();
+      else if (table != null)
         table.ReplaceLastLogPoint(point);
       else
         this.BuildTables();

@@ -36,6 +36,7 @@ namespace Modules.VROAModule.Converters
                             case VRAResult.Break: brush = new SolidColorBrush(Colors.Navy); break; // ?
                             case VRAResult.None: brush = new SolidColorBrush(Colors.MediumOrchid); break;
                             case VRAResult.NoTrial: brush = new SolidColorBrush(Colors.Black); break; // Empty
+                            default: brush = new SolidColorBrush(Colors.Black); break; // the traditional test's results
                         }
                     }
 
@@ -71,6 +72,11 @@ namespace Modules.VROAModule.Converters
                         switch (result)
                         {
                             case VRAResult.NoResponse: return "·";
+                            case VRAResult.Pass: return "+";
+                            case VRAResult.Fail: return "-";
+                            case VRAResult.Inattentive: return "I";
+                            case VRAResult.Useless: return "U";
+                            case VRAResult.Puppet: return "P";
                             case VRAResult.PossibleCue: return "C";
                             case VRAResult.SemiJustResponse: return "Y";
                             case VRAResult.JustResponse: return "X";
