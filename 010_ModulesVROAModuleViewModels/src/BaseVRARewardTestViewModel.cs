@@ -75,7 +75,7 @@ namespace Modules.VROAModule.ViewModels
             m_dataSet = new AudiometryDataSet(testId);
             m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_dataSet,
                 c => new AudiogramCurveViewModel(c, m_audSettings, AudiometryViewSettings));
-            m_vraSessionOverlayController = new AudiometrySessionOverlayController(ModuleId.VROA, testId, moduleController) { DataSet = m_dataSet };
+            m_vraSessionOverlayController = new AudiometrySessionOverlayController(ModuleId.VROA, testId, moduleController);
             m_rewardTimer.Tick += (s, e) => StopReward();
             CommandExecuterCommand = new GenericManualCommand<Commands>(c => CommandExecuter(c));
             StorePointCommand = new ManualCommand(() => StorePoint(AudStatus.OK));
@@ -331,6 +331,17 @@ namespace Modules.VROAModule.ViewModels
                 OnOutputTypeChanged(m_outputType);
                 VRAPlaylistManager.Load();
             }
+            // The test's data goes into the module's session of the selected client, so it is saved
+            // with it; the overlays list that client's earlier sessions.
+            if (ModuleController.Database?.SelectedClient != null)
+            {
+                var session = ModuleController.GetSession(ModuleId.VROA);
+                if (!session.Contains(m_dataSet))
+                {
+                    session.Add(m_dataSet);
+                }
+            }
+            m_vraSessionOverlayController.DataSet = m_dataSet;
             if (m_sidePanels.Count == 0)
             {
                 CreateSidePanels();

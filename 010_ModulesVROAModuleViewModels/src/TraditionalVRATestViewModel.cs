@@ -631,7 +631,8 @@ namespace Modules.VROAModule.ViewModels
             }
 
             logData.Points.Add(logPoint.VRAPoint);
-            if (!alreadyScored && result.CanScore())
+            // A response in a no-sound trial is no threshold, so it is logged but not scored.
+            if (!alreadyScored && !logPoint.IsNst && result.CanScore())
             {
                 StorePoint(earside, logPoint);
             }

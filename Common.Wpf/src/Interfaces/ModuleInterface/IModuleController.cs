@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.TelemetryManagerHelper;
 
@@ -20,5 +21,8 @@ namespace Common.Interfaces.ModuleInterface
         ITelemetryControl TelemetryControl { get; }
 
         IDialogHelper DialogHelper { get; }
+
+        /// <summary>The module's open session of the selected client (one is opened if none is).</summary>
+        ISession GetSession(ModuleId moduleId);
     }
 }
