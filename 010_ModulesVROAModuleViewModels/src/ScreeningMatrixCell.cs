@@ -43,7 +43,19 @@ namespace Modules.VROAModule.ViewModels
             set => SetProperty(value, ref m_isSelected);
         }
 
-        public bool IsFreehand { get; set; }
+        private bool m_isFreehand;
+
+        public bool IsFreehand
+        {
+            get => m_isFreehand;
+            set
+            {
+                if (SetProperty(value, ref m_isFreehand))
+                {
+                    OnPropertyChanged(nameof(Label));
+                }
+            }
+        }
 
         /// <summary>
         /// Freehand cells show a kilo-formatted value. Otherwise hidden cells show "?", 0 shows
