@@ -2,6 +2,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Cores.AudCalibration.ViewModels;
 using Cores.AudCalibration.Views;
+using Common.Interfaces.ModuleInterface;
+using Modules.VROAModule.ViewModels;
+using Modules.VROAModule.Views;
+using Seldavex.MvvmTools.Services;
 
 namespace Suite
 {
@@ -11,6 +15,8 @@ namespace Suite
         public MainWindow()
         {
             InitializeComponent();
+            var moduleController = SeldavexServiceProvider.Resolve<IModuleController>();
+            Screens.Items.Add(new TabItem { Header = "VRA", Content = new VROAView(new VROAViewModel(moduleController)) });
             Screens.Items.Add(new TabItem { Header = "Calibration", Content = new CalibrationInfoView { DataContext = new CalibrationInfoViewModel() } });
         }
     }
