@@ -48,6 +48,7 @@ namespace Suite
 
         protected override void OnExit(ExitEventArgs e)
         {
+            (SeldavexServiceProvider.ResolveOrDefault<IModuleController>() as ModuleController)?.SaveSessions();
             SeldavexServiceProvider.ResolveOrDefault<IAudCore>()?.Audiometer.Dispose();
             SeldavexServiceProvider.ResolveOrDefault<IDatabase>()?.Dispose();
             base.OnExit(e);

@@ -32,6 +32,13 @@ namespace Suite
 
         public IDialogHelper DialogHelper { get; } = new DialogHelper();
 
+        /// <summary>Saves the open sessions, with what the modules recorded in them.</summary>
+        public void SaveSessions()
+        {
+            foreach (ISession session in m_sessions)
+                session.Save();
+        }
+
         /// <summary>The module's open session of the selected client; a new one, added to the client, when none is open.</summary>
         public ISession GetSession(ModuleId moduleId)
         {
