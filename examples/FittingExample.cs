@@ -61,7 +61,7 @@ namespace Examples
                 if (cells.Length < 3)
                     continue;
                 int frequency = int.Parse(cells[0], CultureInfo.InvariantCulture);
-                string[] levels = { cells[1], cells[2], cells.ElementAtOrDefault(3), cells.ElementAtOrDefault(4) ?? cells.ElementAtOrDefault(3) };
+                string[] levels = { cells[1], cells[2], cells.ElementAtOrDefault(3), cells.ElementAtOrDefault(4) };
                 for (int i = 0; i < levels.Length; i++)
                 {
                     if (levels[i] == null || levels[i] == "-")
