@@ -35,8 +35,6 @@ namespace Modules.VROAModule.ViewModels
     /// </summary>
     public abstract class BaseVRARewardTestViewModel : PropertyChangeHelper, IAudiometryDataViewModel
     {
-        protected readonly TestId m_testId;
-        protected readonly VROAViewModel m_vroaViewModel;
         protected string m_name;
         protected readonly AudiogramGraphViewModel[] m_audiogramGraph = new AudiogramGraphViewModel[3];
         protected readonly IList<BaseSidePanel> m_sidePanels = new ObservableCollection<BaseSidePanel>();
@@ -65,8 +63,6 @@ namespace Modules.VROAModule.ViewModels
 
         protected BaseVRARewardTestViewModel(TestId testId, IModuleController moduleController, VROAViewModel vroaViewModel)
         {
-            m_testId = testId;
-            m_vroaViewModel = vroaViewModel;
             ModuleController = moduleController;
             VROASettings = moduleController.SettingsManager.GetSetting<VROASettings>();
             VRACommonSettings = moduleController.SettingsManager.GetSetting<VRACommonSettings>();
@@ -96,8 +92,6 @@ namespace Modules.VROAModule.ViewModels
         public IObservableCollection<AudiogramCurveViewModel> AudiogramCurveViewModels => m_audiogramCurveViewModels;
 
         public IObservableCollection<AudiogramCurveViewModel> OverlayAudiogramCurveViewModels => m_vraSessionOverlayController.OverlayAudiogramCurveViewModels;
-
-        public AudiometrySessionOverlayController SessionOverlayController => m_vraSessionOverlayController;
 
         public IList<AudiogramGraphViewModel> AudiogramGraphs => m_audiogramGraph.Where(g => g != null).ToList();
 

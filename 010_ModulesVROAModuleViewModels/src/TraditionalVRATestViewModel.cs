@@ -617,8 +617,8 @@ namespace Modules.VROAModule.ViewModels
                 if (m_lastLogPoint.Value.Equals(frequency, Level, earside, transducerType))
                 {
                     // The old entry always leaves the log; its audiogram point only if it was
-                    // scored by it (a point the audiogram stored just now stays).
-                    if (!alreadyScored && m_lastLogPoint.Value.Result.CanScore())
+                    // scored by it (a point the audiogram stored just now stays; an NST scores none).
+                    if (!alreadyScored && !m_lastLogPoint.Value.IsNst && m_lastLogPoint.Value.Result.CanScore())
                     {
                         DeletePoint(m_lastLogPoint.Value);
                     }

@@ -12,8 +12,6 @@ namespace Modules.VROAModule.ViewModels.Playlist
         private static List<string> s_items = new List<string>();
         private static int s_next;
 
-        public static IReadOnlyList<string> Items => s_items;
-
         public static void Load()
         {
             string folder = Path.Combine(SeldavexServiceProvider.ResolveOrDefault<IConfiguration>()?.DataPath ?? string.Empty, "VRA", "Rewards");
