@@ -1,4 +1,5 @@
 // Stand-in for the maker's MVVM toolkit (Seldavex.MvvmTools): called members only.
+using System;
 using System.IO;
 using System.Linq;
 
@@ -21,7 +22,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 Directory.CreateDirectory(path);
                 return true;
             }
-            catch (IOException) when (!throwOnError)
+            catch (Exception) when (!throwOnError)
             {
                 return false;
             }
