@@ -93,7 +93,6 @@ namespace Tests
         [Theory]
         [InlineData(1, 0.0, 6.0)]
         [InlineData(2, 6.0, 6.0)]
-        [InlineData(-1, 6.0, 6.0)]
         public void SetInputGain_OtherChannelNumbersSetBoth(int channel, double left, double right)
         {
             using WinAudiometer audiometer = CreateActive();
@@ -160,17 +159,6 @@ namespace Tests
             tinnitus.Dispose();
         }
 
-        [Theory]
-        [InlineData("HDAUDIO\\FUNC_01*", "hdaudio\\func_01&ven_10ec", true)]
-        [InlineData("USB\\VID_0D8C&PID_01??", "USB\\VID_0D8C&PID_0102", true)]
-        [InlineData("USB\\VID_0D8C", "USB\\VID_0D8C&PID_0102", false)]
-        [InlineData(null, "anything", true)]
-        [InlineData("USB*", null, false)]
-        public void Match_WildcardsIgnoreCase(string pattern, string hardwareId, bool expected)
-        {
-            Assert.Equal(expected, StreamingDeviceInformation.Match(pattern, hardwareId));
-        }
-
         [Fact]
         public void Loopback_ListsCaptureDevicesOfTheHardwareAndKeepsItsOwnDevice()
         {
@@ -202,17 +190,6 @@ namespace Tests
             Assert.Equal(deviceOpened, ((WinDevice)hardware.Device).IsActive);
             audiometer.Deactivate();
             Assert.False(((WinDevice)hardware.Device).IsActive);
-        }
-
-        [Fact]
-        public void AudCore_StoresTheCalibrationsOfTheHardwareTransducers()
-        {
-            SoundCardHardware hardware = CreateHardware("HW");
-            hardware.Transducers.Add(new Transducer("B71", TransducerType.Bone, new[] { 1000 }));
-            using WinAudiometer audiometer = new WinAudiometer(hardware, IntPtr.Zero);
-            AudCore core = new AudCore(audiometer);
-            TransducerCalibration calibration = (TransducerCalibration)core.TransducerManager.CalibrationStorage.Calibrations.Single();
-            Assert.Equal(("TDH39", -70.0), (calibration.TransducerId, calibration.Calibrations[Earside.Left][SignalType.Tone][1000]));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Hardware.WinHardware
             Id = id;
             HardwareId = hardwareId;
             HardwareIds = hardwareIds == null || hardwareIds.Length == 0 ? null : hardwareIds;
-            Device = new WinDevice(id);
+            Device = new WinDevice();
         }
 
         public string Id { get; }

@@ -15,7 +15,7 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
 {
     /// <summary>
     /// Wraps a hardware device as an audiometer; the mixer, mux and gain filter pointers start null
-    /// and are only read back here, never assigned.
+    /// and are read back here; the base sets them on Activate.
     /// </summary>
     public WinAudiometer(IHardware hardware, IntPtr hwnd) : base(hardware, hwnd)
     {

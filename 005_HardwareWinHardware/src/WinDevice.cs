@@ -3,13 +3,6 @@ namespace Hardware.WinHardware
     /// <summary>The computer's sound card as an audiometer device; the audiometer opens it while its mixer runs.</summary>
     public class WinDevice
     {
-        public WinDevice(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
         public bool IsActive { get; private set; }
 
         public void Activate(bool activate)

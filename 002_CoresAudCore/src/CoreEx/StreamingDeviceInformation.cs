@@ -36,10 +36,5 @@ namespace Cores.CoreEx
             string regex = "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
             return Regex.IsMatch(hardwareId, regex, RegexOptions.IgnoreCase);
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

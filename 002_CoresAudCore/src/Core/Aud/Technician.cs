@@ -10,10 +10,5 @@ namespace Cores.Core.Aud
         {
             return withTitle && !string.IsNullOrEmpty(Title) ? Title + " " + Name : Name;
         }
-
-        public override string ToString()
-        {
-            return ToString(false);
-        }
     }
 }
