@@ -29,14 +29,16 @@ namespace Suite
             var soundCard = new SoundCardHardware("SoundCard", null);
             soundCard.Options["DemoDevice"] = "true";
             var frequencies = new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
-            var headphones = new Transducer("TDH39", TransducerType.AC, frequencies);
-            soundCard.Transducers.Add(headphones);
-            // The demo device's calibration: no offset on either side.
-            var calibration = new TransducerCalibration(headphones, soundCard.HardwareId, CalibrationStandard.Iso, DateTime.Today, "DEMO", "DEMO");
-            foreach (int frequency in frequencies)
+            // The demo device's headphones and loudspeakers, each calibrated with no offset on either side.
+            foreach (var transducer in new[] { new Transducer("TDH39", TransducerType.AC, frequencies), new Transducer("Loudspeaker", TransducerType.FF, frequencies) })
             {
-                calibration.SetOffset(Earside.Left, SignalType.Tone, frequency, 0);
-                calibration.SetOffset(Earside.Right, SignalType.Tone, frequency, 0);
+                soundCard.Transducers.Add(transducer);
+                var calibration = new TransducerCalibration(transducer, soundCard.HardwareId, CalibrationStandard.Iso, DateTime.Today, "DEMO", "DEMO");
+                foreach (int frequency in frequencies)
+                {
+                    calibration.SetOffset(Earside.Left, SignalType.Tone, frequency, 0);
+                    calibration.SetOffset(Earside.Right, SignalType.Tone, frequency, 0);
+                }
             }
             var audiometer = new WinAudiometer(soundCard, IntPtr.Zero);
             audiometer.Activate();

@@ -19,6 +19,7 @@ namespace Suite
     public partial class MainWindow : Window
     {
         private readonly IModuleController m_moduleController;
+        private readonly TabItem m_vraTab = new TabItem { Header = "VRA" };
 
         public MainWindow()
         {
@@ -26,7 +27,8 @@ namespace Suite
             m_moduleController = SeldavexServiceProvider.Resolve<IModuleController>();
             Clients.ItemsSource = m_moduleController.Database;
             Clients.SelectedItem = m_moduleController.Database.SelectedClient;
-            Screens.Items.Add(new TabItem { Header = "VRA", Content = new VROAView(new VROAViewModel(m_moduleController)) });
+            Screens.Items.Add(m_vraTab);
+            ShowVraModule();
             Screens.Items.Add(new TabItem { Header = "Calibration", Content = new CalibrationInfoView { DataContext = new CalibrationInfoViewModel() } });
         }
 
@@ -37,6 +39,14 @@ namespace Suite
             ((ModuleController)m_moduleController).SaveSessions();
             if (Clients.SelectedItem is IClient client && !m_moduleController.Database.SelectClient(client))
                 Clients.SelectedItem = m_moduleController.Database.SelectedClient;
+            else
+                ShowVraModule();
+        }
+
+        /// <summary>The VRA module keeps its test data in the selected client's session, so each client gets its own.</summary>
+        private void ShowVraModule()
+        {
+            m_vraTab.Content = new VROAView(new VROAViewModel(m_moduleController));
         }
 
         private void OnNewClient(object sender, RoutedEventArgs e)
