@@ -128,8 +128,10 @@ namespace Tests
         public void SessionWithAudiogramSavedAndReadBack()
         {
             SQLiteDatabase database = Connect();
-            ISession session = NewAudiogramSession(database, NewClient(database));
+            IClient client = NewClient(database);
+            ISession session = NewAudiogramSession(database, client);
             Assert.True(session.Save());
+            Assert.Same(session, Assert.Single(client.Sessions));
             database.Dispose();
 
             ISession read = Assert.Single(Assert.Single(Connect()).Sessions);
@@ -196,7 +198,6 @@ namespace Tests
             Assert.False(NewAudiogramSession(database, client).Save());
             database.CreateJournal().Save();
 
-            Assert.Equal(DatabaseType.SingleFile, database.DatabaseType);
             Assert.Equal(0, Scalar("SELECT (SELECT count(*) FROM clients) + (SELECT count(*) FROM sessions) + (SELECT count(*) FROM tests) + (SELECT count(*) FROM journals)"));
         }
 

@@ -318,6 +318,7 @@ namespace Common.Data.SQLite
         {
             // The session is attached to this client and placed at the front, like the sessions
             // read in LoadData.
+            LoadData();
             session.Client = this;
             m_sessions.Insert(0, session);
         }
