@@ -40,7 +40,7 @@ namespace Cores.AudCore
             Hardware = hardware;
             m_hWnd = hWnd;
             m_configuration = SuiteProps.Configuration;
-            m_context = Module1.New(new CPixContext { Api = api, WindowHandle = hWnd });
+            m_context = Module1.New<CPixContext>();
             m_channels = new ISignalChannel[] { new SignalChannel(this), new SignalChannel(this) };
         }
 
@@ -134,7 +134,6 @@ namespace Cores.AudCore
 
         protected virtual void ActivateAudioMixer(bool activate)
         {
-            m_winAudioMixer->IsActive = activate;
         }
 
         protected internal CPixContext* GetContext()

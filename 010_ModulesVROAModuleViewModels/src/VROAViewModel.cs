@@ -15,14 +15,11 @@ namespace Modules.VROAModule.ViewModels
 
         public VROAViewModel(IModuleController moduleController)
         {
-            ModuleController = moduleController;
             VROASettings = moduleController.SettingsManager.GetSetting<VROASettings>();
             TraditionalTest = new TraditionalVRATestViewModel(moduleController, this);
             ScreeningTest = new ScreeningVRATestViewModel(moduleController, this);
             VROASettings.PropertyChanged += OnVROASettingsPropertyChanged;
         }
-
-        public IModuleController ModuleController { get; }
 
         public VROASettings VROASettings { get; }
 

@@ -14,7 +14,6 @@ namespace Common.Fitting
     /// </summary>
     internal static class EarTables
     {
-        internal const double Missing = 999;
         internal static readonly int[] Frequencies9 = { 250, 500, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
         internal static readonly int[] Frequencies19 = { 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000 };
 

@@ -12,7 +12,7 @@ namespace NalNlTools
     {
         public enum TARGET_TYPE { REIG, REAG, TWOCCGAIN }
 
-        private const double Missing = EarTables.Missing;
+        private const double Missing = 999;
         private static double[] s_reur;
         private static double[] s_recdh;
         private static double[] s_redd;

@@ -10,22 +10,17 @@ namespace Pix
         public enum CPixAudioAPI
         {
             Wasapi,
-            DirectSound,
-            Asio,
         }
     }
 
     /// <summary>The engine context of one audio device.</summary>
     public struct CPixContext
     {
-        public CPixAudio.CPixAudioAPI Api;
-        public nint WindowHandle;
     }
 
-    /// <summary>The device mixer: on while the device plays.</summary>
+    /// <summary>The device mixer.</summary>
     public struct CPixAudioMixer
     {
-        public bool IsActive;
     }
 
     /// <summary>A signal source: its level (dB) and whether it sounds, per channel.</summary>

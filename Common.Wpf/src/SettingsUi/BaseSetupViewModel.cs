@@ -10,13 +10,10 @@ namespace Common.SettingsUi
         {
             Settings = settings;
             Title = title;
-            TestId = testId;
         }
 
         public object Settings { get; }
 
         public string Title { get; }
-
-        public TestId TestId { get; }
     }
 }

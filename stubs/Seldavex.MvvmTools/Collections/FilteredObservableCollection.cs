@@ -1,6 +1,5 @@
-// Stand-in for the maker's MVVM toolkit (Seldavex.MvvmTools): a collection holding the items of a base collection
-// that pass a filter, following the base collection's changes; the base collection can be swapped or set to null.
-using System;
+// Stand-in for the maker's MVVM toolkit (Seldavex.MvvmTools): a collection holding the items of a base collection,
+// following the base collection's changes; the base collection can be swapped or set to null.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -9,13 +8,7 @@ namespace Seldavex.MvvmTools.Collections
 {
     public class FilteredObservableCollection<T> : ObservableCollection<T>
     {
-        private readonly Func<T, bool> m_filter;
         private IEnumerable<T> m_baseObservableCollection;
-
-        public FilteredObservableCollection(Func<T, bool> filter = null)
-        {
-            m_filter = filter ?? (_ => true);
-        }
 
         public IEnumerable<T> BaseObservableCollection
         {
@@ -35,7 +28,7 @@ namespace Seldavex.MvvmTools.Collections
         {
             Clear();
             if (m_baseObservableCollection != null)
-                foreach (T item in m_baseObservableCollection.Where(m_filter).ToList())
+                foreach (T item in m_baseObservableCollection.ToList())
                     Add(item);
         }
 

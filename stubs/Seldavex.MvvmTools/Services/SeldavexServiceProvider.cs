@@ -13,11 +13,6 @@ namespace Seldavex.MvvmTools.Services
             s_services[typeof(T)] = service;
         }
 
-        public static void Unregister<T>() where T : class
-        {
-            s_services.TryRemove(typeof(T), out _);
-        }
-
         public static T Resolve<T>() where T : class
         {
             return ResolveOrDefault<T>() ?? throw new InvalidOperationException(typeof(T).Name + " is not registered.");

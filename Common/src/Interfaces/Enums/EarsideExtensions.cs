@@ -31,11 +31,6 @@ namespace Common.Interfaces.Enums
             return earside == Earside.Left || earside == Earside.Right;
         }
 
-        public static bool IsLeft(this Earside earside)
-        {
-            return earside == Earside.Left;
-        }
-
         /// <summary>Whether the side plays on the channel: Binaural includes both 0 and 1.</summary>
         public static bool Includes(this Earside earside, int channel)
         {

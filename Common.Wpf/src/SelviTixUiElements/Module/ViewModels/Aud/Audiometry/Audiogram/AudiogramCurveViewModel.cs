@@ -14,16 +14,12 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram
         private Color? m_color;
         private bool m_isHighlighted;
 
-        /// <param name="viewSettings">the view's settings; the audiometry view settings when null</param>
         public AudiogramCurveViewModel(AudiometryCurveData curveData, AudSettings audSettings, AudiometryViewSettings viewSettings = null)
         {
             CurveData = curveData;
-            ViewSettings = viewSettings ?? audSettings.AudiometryViewSettings;
         }
 
         public AudiometryCurveData CurveData { get; }
-
-        public AudiometryViewSettings ViewSettings { get; }
 
         public Earside Earside => CurveData.Earside;
 

@@ -25,16 +25,10 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram
             m_dataViewModel.OverlayAudiogramCurveViewModels.CollectionChanged += OnCurvesChanged;
         }
 
-        /// <summary>A test's graph: it also stores points through the test and shows its input meter.</summary>
+        /// <summary>A test's graph: the same curves; the test stores its points and reads its input itself.</summary>
         public AudiogramGraphViewModel(Earside earside, IAudiometryDataViewModel dataViewModel, IAudiometryStoreViewModel storeViewModel, IVuMeterHelper vuMeterHelper) : this(earside, dataViewModel)
         {
-            StoreViewModel = storeViewModel;
-            VuMeterHelper = vuMeterHelper;
         }
-
-        public IAudiometryStoreViewModel StoreViewModel { get; }
-
-        public IVuMeterHelper VuMeterHelper { get; }
 
         public Earside Earside { get; }
 
