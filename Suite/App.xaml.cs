@@ -29,8 +29,9 @@ namespace Suite
             var soundCard = new SoundCardHardware("SoundCard", null);
             soundCard.Options["DemoDevice"] = "true";
             var frequencies = new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
-            // The demo device's headphones and loudspeakers, each calibrated with no offset on either side.
-            foreach (var transducer in new[] { new Transducer("TDH39", TransducerType.AC, frequencies), new Transducer("Loudspeaker", TransducerType.FF, frequencies) })
+            // The demo device's headphones, bone conductor and loudspeakers, each calibrated with no offset on either side.
+            foreach (var transducer in new[] { new Transducer("TDH39", TransducerType.AC, frequencies), new Transducer("B71", TransducerType.Bone, frequencies),
+                new Transducer("Loudspeaker", TransducerType.FF, frequencies) })
             {
                 soundCard.Transducers.Add(transducer);
                 var calibration = new TransducerCalibration(transducer, soundCard.HardwareId, CalibrationStandard.Iso, DateTime.Today, "DEMO", "DEMO");

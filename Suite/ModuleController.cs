@@ -32,10 +32,10 @@ namespace Suite
 
         public IDialogHelper DialogHelper { get; } = new DialogHelper();
 
-        /// <summary>Saves the open sessions, with what the modules recorded in them.</summary>
+        /// <summary>Saves the open sessions, with what the modules recorded in them; one with no data that was never saved is not written.</summary>
         public void SaveSessions()
         {
-            foreach (ISession session in m_sessions)
+            foreach (ISession session in m_sessions.Where(s => s.HasData || s.DatabaseId != null))
                 session.Save();
         }
 

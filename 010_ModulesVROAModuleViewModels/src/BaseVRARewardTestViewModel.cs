@@ -404,12 +404,13 @@ namespace Modules.VROAModule.ViewModels
             private set => SetProperty(value, ref m_rewardClip);
         }
 
-        /// <summary>Shows the next reward clip on the screen for RewardTime; with auto-record a reward after a tone stores the point.</summary>
+        /// <summary>Shows the next reward clip on the screen for RewardTime; with auto-record the first reward after a tone stores its point.</summary>
         protected virtual void PlayReward(ScreenSide screenSide)
         {
             if (IsAutoRecordEnabled && m_isToneTrial && IsVRAStarted)
             {
                 StorePoint(AudStatus.OK);
+                m_isToneTrial = false;
             }
             RewardClip = VRAPlaylistManager.Next();
             RewardScreen = screenSide;
