@@ -429,11 +429,14 @@ namespace Cores.AudCore
         #region CPixObject override
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose(bool disposing)
+        protected virtual unsafe void Dispose(bool disposing)
         {
-            // Destroy runs for both the disposing and the finalizer paths, so from a finalizer it
-            // touches managed signal objects.
-            Destroy();
+            // From the finalizer only the native mux is released; the managed signals may be
+            // finalized already.
+            if (disposing)
+                Destroy();
+            else if (m_muxProducer != null)
+                Module1.sr(m_muxProducer);
         }
         #endregion // CPixObject override
 
