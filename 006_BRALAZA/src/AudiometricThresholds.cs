@@ -391,8 +391,8 @@ public class AudiometricThresholds
     public override string ToString()
     {
         return $"{nameof(AudiometricThresholds)}\n"
-            + $" {nameof(ACFreq)}:\t\t[{string.Join(", ", ACFreq)}]\n"
-            + $" {nameof(ACHL)}:\t\t[{string.Join(", ", ACHL)}]\n"
+            + $" {nameof(ACFreq)}:\t\t[{string.Join(", ", ACFreq.Select(f => f.ToString(CultureInfo.InvariantCulture)))}]\n"
+            + $" {nameof(ACHL)}:\t\t[{string.Join(", ", ACHL.Select(f => f.ToString(CultureInfo.InvariantCulture)))}]\n"
             + $" {nameof(BCFreq)}:\t\t[{string.Join(", ", BCFreq.Select(f => f.ToString(CultureInfo.InvariantCulture)))}]\n"
             + $" {nameof(BCHL)}:\t\t[{string.Join(", ", BCHL.Select(f => f.ToString(CultureInfo.InvariantCulture)))}]\n";
     }

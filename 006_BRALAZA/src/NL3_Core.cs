@@ -195,9 +195,8 @@ namespace BRALAZA
         /// <returns>Cloned copy of the User object</returns>
         internal User Clone()
         {
-            // The copy is rebuilt from the stored date of birth, so its years and months are
-            // worked out again against today's date rather than copied field by field.
-            return new User(this.ageDOB, this.gender, this.experience, this.language);
+            // A field by field copy, so the age and its group stay as the original holds them.
+            return (User)this.MemberwiseClone();
         }
 
         /// <summary>
