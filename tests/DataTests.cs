@@ -158,6 +158,33 @@ namespace Tests
         }
 
         [Fact]
+        public void SessionRemovedAndSavedAgainWritesItsTests()
+        {
+            SQLiteDatabase database = Connect();
+            IClient client = NewClient(database);
+            ISession session = NewAudiogramSession(database, client);
+            Assert.True(session.Save());
+            client.Remove(session);
+            Assert.Equal(0, Scalar("SELECT count(*) FROM tests"));
+
+            Assert.True(session.Save());
+            Assert.Equal(1, Scalar("SELECT count(*) FROM tests"));
+        }
+
+        [Fact]
+        public void FileThatIsNoDatabaseIsNotConnectedOnRetry()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(m_file));
+            File.WriteAllText(m_file, new string('x', 4096));
+            var database = new SQLiteDatabase(m_file);
+            m_databases.Add(database);
+
+            Assert.ThrowsAny<Exception>(() => database.Connect());
+            Assert.ThrowsAny<Exception>(() => database.Connect());
+            Assert.False(database.IsConnected);
+        }
+
+        [Fact]
         public void JournalSavedAndReadBack()
         {
             SQLiteDatabase database = Connect();

@@ -233,14 +233,14 @@ namespace Common.Data.Common
 			if (m_sqlId.HasValue)
 			{
 				SQLiteDatabase.SQLiteEngine.Delete("sessions", "id = " + m_sqlId);
-				// With cascading reported, the test rows are left to the foreign key cascade. This
-				// loop runs only when the engine reports no cascade support.
-				if (!SQLiteDatabase.SQLiteEngine.IsCascadingSupported)	// Delete datasets from database
-					foreach (var d in DataSets.Where(n => n.DatabaseId != null))
-					{
+				// With cascading reported, the test rows are left to the foreign key cascade and only
+				// the ids are cleared, so a later save inserts them again.
+				foreach (var d in DataSets.Where(n => n.DatabaseId != null))
+				{
+					if (!SQLiteDatabase.SQLiteEngine.IsCascadingSupported)	// Delete datasets from database
 						SQLiteDatabase.SQLiteEngine.Delete("tests", "id=" + d.DatabaseId);
-						(d as BaseDataSet).DatabaseId = null;
-					}
+					(d as BaseDataSet).DatabaseId = null;
+				}
 				m_sqlId = null;
 			}
 		}

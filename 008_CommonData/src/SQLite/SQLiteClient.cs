@@ -214,6 +214,7 @@ namespace Common.Data.SQLite
                     return;
                 }
 
+                int sessionCount = m_sessions.Count, journalCount = m_journals.Count;
                 try
                 {
                     using(new SuppressCollectionNotifications(m_sessions, true))
@@ -264,6 +265,12 @@ namespace Common.Data.SQLite
                 }
                 catch (Exception ex)
                 {
+                    // The rows this load added are taken out again, so the next access reads
+                    // them once.
+                    while(m_sessions.Count > sessionCount)
+                        m_sessions.RemoveAt(0);
+                    while(m_journals.Count > journalCount)
+                        m_journals.RemoveAt(journalCount);
                     ErrorLogger.Log("Database", ex);
                     SuiteProps.WarningMessageBox(ex.Message);
                 }
@@ -433,10 +440,11 @@ namespace Common.Data.SQLite
             if(m_sqlId.HasValue)
             {
                 SQLiteDatabase.SQLiteEngine.Delete("clients","id = " + m_sqlId);
-                // Without cascading deletes, sessions are removed one by one. This reads
-                // m_sessions directly, without triggering LoadData.
+                // Without cascading deletes, sessions are removed one by one, read first if they
+                // were never accessed.
                 if(!SQLiteDatabase.SQLiteEngine.IsCascadingSupported)
                 {
+                    LoadData();
                     foreach(ISession session in m_sessions)
                     {
                         (session as SQLiteSession)?.RemoveFromDatabase();

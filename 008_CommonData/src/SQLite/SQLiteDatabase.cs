@@ -122,16 +122,26 @@ namespace Common.Data.SQLite
                 // CurrentDatabaseVersion, get their missing tables and columns added. The version
                 // is stored only after InitDatabase returns, so a failed upgrade is attempted
                 // again on the next connect.
-                if(m_sqLiteEngine.GetDatabaseUserVersion() < CurrentDatabaseVersion)
+                try
                 {
-                    InitDatabase();
-                    m_sqLiteEngine.SetDatabaseUserVersion(CurrentDatabaseVersion);
+                    if(m_sqLiteEngine.GetDatabaseUserVersion() < CurrentDatabaseVersion)
+                    {
+                        InitDatabase();
+                        m_sqLiteEngine.SetDatabaseUserVersion(CurrentDatabaseVersion);
+                    }
+                    // This is registered before clients are loaded, because clients reach the engine
+                    // through DatabaseManager.Database when they save or load their sessions and
+                    // journals.
+                    DatabaseManager.Database = this;
+                    LoadClients();
                 }
-                // This is registered before clients are loaded, because clients reach the engine
-                // through DatabaseManager.Database when they save or load their sessions and
-                // journals.
-                DatabaseManager.Database = this;
-                LoadClients();
+                catch
+                {
+                    // A failed upgrade or load leaves no engine behind either, so a later Connect
+                    // tries again.
+                    Close();
+                    throw;
+                }
                 return ConnectionResult.Success;
             }
             // A file that fails to open leaves no engine behind, so IsConnected stays false and a

@@ -75,6 +75,7 @@ namespace Common.Data.SQLite
         {
             try
             {
+				Close();
 				m_dbConnection = "Data Source=" + filePath + "; Version=3";
 
 				if (File.Exists(filePath))
@@ -231,7 +232,7 @@ namespace Common.Data.SQLite
 		/// </summary>
 		public bool CreateTable(string name, Dictionary<string, string> columns, string primaryKey = null, string foreignKey = null, string referencedKey = null, string foreignTable = null, bool cascade = true)
 		{
-			if (columns.Count < 1)
+			if (!IsOpen || columns.Count < 1)
 				return false;
 
 			string vals = string.Join(", ", columns.Select(n => n.Key + ' ' + n.Value));
