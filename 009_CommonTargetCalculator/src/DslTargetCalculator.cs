@@ -200,12 +200,11 @@ namespace Common.TargetCalculator
         {
             if (m_dataSet == null) { return null; }
 
-            // The wrapper inputs are set outside the lock, so two callers for different ears can
+            // The wrapper inputs are set inside the lock, so two callers for different ears cannot
             // overwrite each other's inputs before the calculation runs.
-            UpdateAudiometryData(earside);
-
             lock (this)
             {
+                UpdateAudiometryData(earside);
                 switch (fittingCurveType)
                 {
                     case FittingCurveType.DslSoftTarget:
@@ -283,16 +282,19 @@ namespace Common.TargetCalculator
         private IList<FittingPoint> ACAudiogramInSpl(Earside earside)
         {
             // The audiometry must be pushed before reading the SPL conversion, or the result
-            // reflects the previously loaded ear.
-            UpdateAudiometryData(earside);
+            // reflects the previously loaded ear; the lock keeps another ear's push out between.
+            lock (this)
+            {
+                UpdateAudiometryData(earside);
 
-            var ileACAudiogramInSPL = m_dslWrapper.ACAudiogramInSPL;
-            if (ileACAudiogramInSPL == null) { return null; }
+                var ileACAudiogramInSPL = m_dslWrapper.ACAudiogramInSPL;
+                if (ileACAudiogramInSPL == null) { return null; }
 
-            var target = ileACAudiogramInSPL.Select(p => (FittingPoint) p);
-            if (target == null) { return null; }
+                var target = ileACAudiogramInSPL.Select(p => (FittingPoint) p);
+                if (target == null) { return null; }
 
-            return target.ToList();
+                return target.ToList();
+            }
         }
 
         /// <summary>
@@ -300,15 +302,18 @@ namespace Common.TargetCalculator
         /// </summary>
         private IList<FittingPoint> UclAudiogramInSpl(Earside earside)
         {
-            UpdateAudiometryData(earside);
+            lock (this)
+            {
+                UpdateAudiometryData(earside);
 
-            var ileUCLAudiogramInSPL = m_dslWrapper.UCLAudiogramInSPL;
-            if (ileUCLAudiogramInSPL == null) { return null; }
+                var ileUCLAudiogramInSPL = m_dslWrapper.UCLAudiogramInSPL;
+                if (ileUCLAudiogramInSPL == null) { return null; }
 
-            var target = ileUCLAudiogramInSPL.Select(p => (FittingPoint) p);
-            if (target == null) { return null; }
+                var target = ileUCLAudiogramInSPL.Select(p => (FittingPoint) p);
+                if (target == null) { return null; }
 
-            return target.ToList();
+                return target.ToList();
+            }
         }
 
         protected override void UpdateHearingAidSetting()

@@ -153,7 +153,7 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
     for (int index = 0; index < 19; ++index)
     {
       if (numArray[index] != 999.0)
-        predictedReug.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency9(index), numArray[index]));
+        predictedReug.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency19(index), numArray[index]));
     }
     return predictedReug.Count == 0 ? (IList<FittingPoint>) null : (IList<FittingPoint>) predictedReug;
   }
