@@ -151,7 +151,7 @@ namespace Modules.VROAModule.ViewModels
         if (!this.SetProperty<IList<int>>(value, ref this.m_frequenciesFilter, nameof(FrequenciesFilter)))
           return;
         // The filter also drives the displayed frequency and output lists.
-        this.Frequencies = this.m_frequenciesFilter.ToArray<int>();
+        this.Frequencies = this.m_frequenciesFilter?.ToArray<int>();
         this.Update();
       }
     }
