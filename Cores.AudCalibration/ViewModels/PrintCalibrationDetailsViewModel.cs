@@ -262,10 +262,10 @@ namespace Cores.AudCalibration.ViewModels
         }
 
         /// <summary>
-        /// printTable true switches every element of the template to the all-calibrations table;
+        /// printAllCalibrations true switches every element of the template to the all-calibrations table;
         /// null is treated as false.
         /// </summary>
-        public static void Print(bool? printTable = false)
+        public static void Print(bool? printAllCalibrations = false)
         {
             try
             {
@@ -285,7 +285,7 @@ namespace Cores.AudCalibration.ViewModels
 
                 foreach (var element in template.FindAll<PrintCalibrationDetailsViewModel>())
                 {
-                    element.ShowAllCalibrationsTable = printTable ?? false;
+                    element.ShowAllCalibrationsTable = printAllCalibrations ?? false;
                 }
 
                 // Holding Ctrl+Shift+E opens the template for editing instead of the preview.
