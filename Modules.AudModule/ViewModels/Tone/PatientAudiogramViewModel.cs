@@ -111,7 +111,7 @@ namespace Modules.AudModule.ViewModels.Tone
             ShowAudiograms = true;
         }
 
-        private bool m_showAudioghrams;
+        private bool m_showAudiograms;
 
         private void UpdateShowAudiograms()
         {
@@ -129,10 +129,10 @@ namespace Modules.AudModule.ViewModels.Tone
 
         public bool ShowAudiograms
         {
-            get { return m_showAudioghrams; }
+            get { return m_showAudiograms; }
             set
             {
-                if (SetProperty(value, ref m_showAudioghrams))
+                if (SetProperty(value, ref m_showAudiograms))
                 {
                     UpdateShowAudiograms();
                 }
