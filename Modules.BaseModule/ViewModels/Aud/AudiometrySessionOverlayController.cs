@@ -151,15 +151,15 @@ Colors.Peru
 
         private void OnOverlayAudiometrySessionViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            if (sender is AudiometrySessionOverlayViewModel audiometrySessionOverviewModel)
+            if (sender is AudiometrySessionOverlayViewModel audiometrySessionOverlayViewModel)
             {
                 switch (args.PropertyName)
                 {
                     case nameof(AudiometrySessionOverlayViewModel.IsVisible):
                     {
-                        if (audiometrySessionOverviewModel.IsVisible)
+                        if (audiometrySessionOverlayViewModel.IsVisible)
                         {
-                            foreach (var curveViewModel in audiometrySessionOverviewModel.Curves)
+                            foreach (var curveViewModel in audiometrySessionOverlayViewModel.Curves)
                             {
                                 // Curves are added each time IsVisible becomes true and removed
                                 // when it becomes false; SetProperty only raises on a real change,
@@ -169,7 +169,7 @@ Colors.Peru
                         }
                         else
                         {
-                            foreach (var curveViewModel in audiometrySessionOverviewModel.Curves)
+                            foreach (var curveViewModel in audiometrySessionOverlayViewModel.Curves)
                             {
                                 m_overlayAudiogramCurveViewModels.Remove(curveViewModel.AudiogramCurveViewModel);
                             }
@@ -180,11 +180,11 @@ Colors.Peru
 
                     case nameof(AudiometrySessionOverlayViewModel.IsHighlighted):
                     {
-                        foreach (var curveViewModel in audiometrySessionOverviewModel.Curves)
+                        foreach (var curveViewModel in audiometrySessionOverlayViewModel.Curves)
                         {
                             // Highlight is passed to every curve of the session, so previewing a
                             // session marks all of its curves.
-                            curveViewModel.AudiogramCurveViewModel.IsHighlighted = audiometrySessionOverviewModel.IsHighlighted;
+                            curveViewModel.AudiogramCurveViewModel.IsHighlighted = audiometrySessionOverlayViewModel.IsHighlighted;
                         }
 
                         break;

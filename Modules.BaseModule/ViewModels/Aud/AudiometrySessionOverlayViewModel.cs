@@ -67,7 +67,7 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
         }
     }
 
-    private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+    private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
     {
         // Any change rebuilds the curves; a visible overlay is hidden and shown again so the
         // controller swaps its old curves for the new ones.
