@@ -127,7 +127,7 @@ Colors.Peru
             m_overlayAudiogramCurveViewModels.Clear();
             // With no selected client the list stays empty but not null, so later loads do not
             // retry until UpdateSessions runs.
-            if ((m_moduleController.Database.SelectedClient == null)) return;
+            if (m_moduleController.Database.SelectedClient == null) return;
 
             var colorIndex = 0;
             // The session of this module that is open now is left out, so its own curves are never

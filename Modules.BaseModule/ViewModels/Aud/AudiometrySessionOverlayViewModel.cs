@@ -170,9 +170,8 @@ public class AudiometrySessionOverlayViewModel : PropertyChangeHelper, IDisposab
 
     public void Dispose()
     {
-        var notifyCollectionChanged = (INotifyCollectionChanged)m_session;
-        if (notifyCollectionChanged == null) return;
-        notifyCollectionChanged.CollectionChanged -= OnSessionCollectionChanged;
+        if (m_session == null) return;
+        m_session.CollectionChanged -= OnSessionCollectionChanged;
     }
 }
 }
