@@ -500,21 +500,21 @@ namespace Common.TargetCalculator
                     var referenceOrientation = ConvertReferenceOrientation(FittingSettings.FittingNalSettings.ReferenceOrientation);
                     // The reference REUR is predicted for a fixed date of birth so that it does
                     // not depend on the client's age.
-                    NalNl2Imports.GetREURindiv9(actualReurPatientData, PREDICTED_DATA, 19700101, referenceOrientation, referencePosition);
-                    NalNl2Imports.GetREURindiv9(predictedReurCommonData, CLIENT_DATA, age, referenceOrientation, referencePosition);
+                    NalNl2Imports.GetREURindiv9(predictedReurCommonData, PREDICTED_DATA, 19700101, referenceOrientation, referencePosition);
+                    NalNl2Imports.GetREURindiv9(actualReurPatientData, CLIENT_DATA, age, referenceOrientation, referencePosition);
 
                     for (var i = 0; i < thresholds9.Length; i++)
                     {
                         if (thresholds9[i] != MISSING_VALUE)
                             thresholds9[i] = Math.Max(THRESHOLD_LOWER_LIMIT,
                                 Math.Min(THRESHOLD_UPPER_LIMIT,
-                                    thresholds9[i] + predictedReurCommonData[i] - actualReurPatientData[i]));
+                                    thresholds9[i] + actualReurPatientData[i] - predictedReurCommonData[i]));
 
                         if (xoverAd9[i] != MISSING_VALUE)
 
                             xoverAd9[i] = Math.Max(THRESHOLD_LOWER_LIMIT,
                                 Math.Min(THRESHOLD_UPPER_LIMIT,
-                                    xoverAd9[i] + predictedReurCommonData[i] - actualReurPatientData[i]));
+                                    xoverAd9[i] + actualReurPatientData[i] - predictedReurCommonData[i]));
                     }
                     break;
                 // These transducers need no correction; any other value is rejected with an
