@@ -39,12 +39,12 @@ namespace Common.TargetCalculator
             {
                 try
                 {
-                    var bootstrap = SuiteTools.SuiteProps.Resolve<IConfiguration>();
-                    if (bootstrap != null)
+                    var configuration = SuiteTools.SuiteProps.Resolve<IConfiguration>();
+                    if (configuration != null)
                     {
                         // The version is read from the DSLmio.dll file in the configured install
                         // path. Any failure while reading it yields null instead of an exception.
-                        var dsLmioPath = Path.Combine(bootstrap.InstallPath, "DSLmio.dll");
+                        var dsLmioPath = Path.Combine(configuration.InstallPath, "DSLmio.dll");
                         var versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(dsLmioPath);
                         if (versionInfo != null)
                         {
@@ -256,10 +256,10 @@ namespace Common.TargetCalculator
         /// </summary>
         private IList<FittingPoint> PredictedRecdValues(Earside earside)
         {
-            var ileRecdValuesOut = m_dslWrapper.PredictedRECDValues;
-            if (ileRecdValuesOut == null) { return null; }
+            var predictedRecd = m_dslWrapper.PredictedRECDValues;
+            if (predictedRecd == null) { return null; }
 
-            var target = ileRecdValuesOut.Select(p => (FittingPoint) p);
+            var target = predictedRecd.Select(p => (FittingPoint) p);
             if (target == null) { return null; }
 
             return target.ToList();
@@ -267,10 +267,10 @@ namespace Common.TargetCalculator
 
         private IList<FittingPoint> PredictedReugValues()
         {
-            var commaReugValues = m_dslWrapper.PredictedREUGValues;
-            if (commaReugValues == null) { return null; }
+            var predictedReug = m_dslWrapper.PredictedREUGValues;
+            if (predictedReug == null) { return null; }
 
-            var target = commaReugValues.Select(p => (FittingPoint) p);
+            var target = predictedReug.Select(p => (FittingPoint) p);
             if (target == null) { return null; }
 
             return target.ToList();
@@ -287,10 +287,10 @@ namespace Common.TargetCalculator
             {
                 UpdateAudiometryData(earside);
 
-                var ileACAudiogramInSPL = m_dslWrapper.ACAudiogramInSPL;
-                if (ileACAudiogramInSPL == null) { return null; }
+                var acAudiogramInSpl = m_dslWrapper.ACAudiogramInSPL;
+                if (acAudiogramInSpl == null) { return null; }
 
-                var target = ileACAudiogramInSPL.Select(p => (FittingPoint) p);
+                var target = acAudiogramInSpl.Select(p => (FittingPoint) p);
                 if (target == null) { return null; }
 
                 return target.ToList();
@@ -306,10 +306,10 @@ namespace Common.TargetCalculator
             {
                 UpdateAudiometryData(earside);
 
-                var ileUCLAudiogramInSPL = m_dslWrapper.UCLAudiogramInSPL;
-                if (ileUCLAudiogramInSPL == null) { return null; }
+                var uclAudiogramInSpl = m_dslWrapper.UCLAudiogramInSPL;
+                if (uclAudiogramInSpl == null) { return null; }
 
-                var target = ileUCLAudiogramInSPL.Select(p => (FittingPoint) p);
+                var target = uclAudiogramInSpl.Select(p => (FittingPoint) p);
                 if (target == null) { return null; }
 
                 return target.ToList();
