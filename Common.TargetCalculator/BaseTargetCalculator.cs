@@ -318,13 +318,13 @@ namespace Common.TargetCalculator
 		/// Splits the band log-evenly between sqrt(20000) ≈ 141 Hz and sqrt(80000000) ≈ 8944 Hz;
 		/// returns channel count minus one crossovers.
 		/// </summary>
-		protected IList<double> CalcXOverFrequencies( Earside earside, int? numberOfCahnnels = null, bool includeZero = false )
+		protected IList<double> CalcXOverFrequencies( Earside earside, int? channelCount = null, bool includeZero = false )
 		{
 			HearingAidSettings hearingAidSettings = FittingSettings?.GetHearingAidSettings( earside );
 
 			// At least one channel, so a zero or negative count yields no crossovers instead of
 			// dividing by zero.
-			int numberOfChannels = Math.Max( 1, numberOfCahnnels ?? ( hearingAidSettings?.NumberOfChannels ?? 1 ) );
+			int numberOfChannels = Math.Max( 1, channelCount ?? ( hearingAidSettings?.NumberOfChannels ?? 1 ) );
 			IList<double> result = new List<double>();
 
 			if ( includeZero )

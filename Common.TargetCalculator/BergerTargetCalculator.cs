@@ -93,10 +93,10 @@ namespace Common.TargetCalculator
 				{
 					// Example: air 60, bone 20 gives (60 - 20) / 5 = 8 (> 3), added to gain 60/1.5 = 40
 					// at 2000 Hz for 48.
-					double al = ( dataPoint.Level - boneConductionDataPoint.Level ) / 5;
-					if ( al > 3 )
+					double airBoneGapTerm = ( dataPoint.Level - boneConductionDataPoint.Level ) / 5;
+					if ( airBoneGapTerm > 3 )
 					{
-						gain += al;
+						gain += airBoneGapTerm;
 					}
 				}
 
