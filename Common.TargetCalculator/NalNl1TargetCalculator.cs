@@ -105,7 +105,7 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
     int naClientData = this.ConvertDateOfBirth(this.FittingSettings.FittingClientSettings.DateOfBirth);
     int referenceOrientation = this.ConvertReferenceOrientation(this.FittingSettings.FittingNalSettings.ReferenceOrientation);
     int referencePos = this.ConvertReferencePosition(referencePosition);
-    NalNl1Imports.GetREURindiv(naReur1, 0, naClientData, referenceOrientation, referencePos);
+    NalNl1Imports.GetREURindiv(naReur1, PREDICTED_DATA, naClientData, referenceOrientation, referencePos);
     return naReur1;
   }
 
@@ -132,14 +132,14 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
   /// </summary>
   private IList<FittingPoint> GetPredictedRecd(Earside earside)
   {
-    double[] numArray = this.CalcPredictedRecd(earside);
-    if (numArray == null)
+    double[] recd19 = this.CalcPredictedRecd(earside);
+    if (recd19 == null)
       return (IList<FittingPoint>) null;
     List<FittingPoint> predictedRecd = new List<FittingPoint>();
-    for (int index = 0; index < numArray.Length; ++index)
+    for (int index = 0; index < recd19.Length; ++index)
     {
-      if (numArray[index] != 999.0)
-        predictedRecd.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency19(index), numArray[index]));
+      if (recd19[index] != 999.0)
+        predictedRecd.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency19(index), recd19[index]));
     }
     return predictedRecd.Count == 0 ? (IList<FittingPoint>) null : (IList<FittingPoint>) predictedRecd;
   }
@@ -147,13 +147,13 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
   private IList<FittingPoint> GetPredictedReug()
   {
     List<FittingPoint> predictedReug = new List<FittingPoint>();
-    double[] numArray = this.CalcPredictedReur();
-    if (numArray == null)
+    double[] reur19 = this.CalcPredictedReur();
+    if (reur19 == null)
       return (IList<FittingPoint>) null;
     for (int index = 0; index < 19; ++index)
     {
-      if (numArray[index] != 999.0)
-        predictedReug.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency19(index), numArray[index]));
+      if (reur19[index] != 999.0)
+        predictedReug.Add(new FittingPoint(NalNl1TargetCalculator.IndexToFrequency19(index), reur19[index]));
     }
     return predictedReug.Count == 0 ? (IList<FittingPoint>) null : (IList<FittingPoint>) predictedReug;
   }
@@ -181,7 +181,7 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
     int referencePos = this.ConvertReferencePosition(this.FittingSettings.FittingNalSettings.ReferencePosition);
     int limit = this.ConvertLimit(this.FittingSettings.FittingNalSettings.Limiting);
     int numberOfAids = this.ConvertHearingAidNumber(hearingAidSettings.IsBinaural.HasValue && hearingAidSettings.IsBinaural.Value);
-    double[] numArray1 = new double[19];
+    double[] compressionThresholds19 = new double[19];
     bool[] flatSlope = new bool[19];
     int aidType = this.ConvertAidTypeEnum(hearingAidSettings.HearingAidType);
     double valueToAdd = 0.0;
@@ -201,9 +201,9 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
       double[] lfc = this.CalcXOverFrequencies(earside, new int?(Math.Max(18, hearingAidSettings.ActualNumberOfChannels)), true).ToArray<double>();
       int length = lfc.Length;
       NalNl1Imports.setBWC(length, lfc);
-      for (int index = 0; index < numArray1.Length; ++index)
-        numArray1[index] = this.FittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold;
-      NalNl1Imports.CompressionThreshold(numArray1, 0, (int) this.ConvertToTargetType(fittingCurveType), this.FittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold, aidType, referenceOrientation, referencePos, flatSlope);
+      for (int index = 0; index < compressionThresholds19.Length; ++index)
+        compressionThresholds19[index] = this.FittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold;
+      NalNl1Imports.CompressionThreshold(compressionThresholds19, 0, (int) this.ConvertToTargetType(fittingCurveType), this.FittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold, aidType, referenceOrientation, referencePos, flatSlope);
       // Both ears are filled at once when either is missing, so the indexing by earside.Index()
       // below always finds an array for the ear asked for.
       if (this.m_internalRecd[0] == null || this.m_internalRecd[1] == null)
@@ -215,7 +215,7 @@ internal class NalNl1TargetCalculator : BaseNalTargetCalculator
       NalNl1Imports.SetRECDindiv(this.m_internalRecd[earside.Index()]);
       // The flag passed here is 1 (client data), while CalcPredictedReur passes 0 (predicted
       // data), as in the PREDICTED_DATA and CLIENT_DATA constants.
-      NalNl1Imports.SetREURindiv(this.m_internalReur[earside.Index()], 1, this.ConvertDateOfBirth(this.FittingSettings.FittingClientSettings.DateOfBirth), referenceOrientation, referencePos);
+      NalNl1Imports.SetREURindiv(this.m_internalReur[earside.Index()], CLIENT_DATA, this.ConvertDateOfBirth(this.FittingSettings.FittingClientSettings.DateOfBirth), referenceOrientation, referencePos);
       switch (fittingCurveType)
       {
         case FittingCurveType.Reig:
