@@ -117,13 +117,13 @@ namespace Common.Data.Common
 		/// </summary>
 		void StoreDataSet(IDataSet dataSet)
 		{
-			Dictionary<string, object> _MakeData(IDataSet y, byte[] data)
+			Dictionary<string, object> _MakeData(IDataSet dataSet, byte[] data)
 				=> new Dictionary<string, object>()
 				{
 					{ "guid", m_guid.ToString() },
 					{ "sessionid", DatabaseId },
-					{ "testid", y.TestId.ToString() },
-					{ "testtype", (int)y.TestId },
+					{ "testid", dataSet.TestId.ToString() },
+					{ "testtype", (int)dataSet.TestId },
 					{ "dataversion", DataVersion },
 					{ "data", data }
 				};
@@ -160,9 +160,9 @@ namespace Common.Data.Common
 				DataTable dt = SQLiteDatabase.SQLiteEngine.GetDataTable("select * from tests where sessionid = '" + m_sqlId + "'");
 				bool readOnly = IsReadOnly;
 
-				foreach (DataRow ds in dt.Rows)
+				foreach (DataRow row in dt.Rows)
 				{
-					IDataSet dataSet = LoadDataSet(ds);
+					IDataSet dataSet = LoadDataSet(row);
 					if (dataSet != null)
 					{
 						m_dataSets.Add(dataSet);

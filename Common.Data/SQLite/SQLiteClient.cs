@@ -237,12 +237,12 @@ namespace Common.Data.SQLite
                                 if (DatabaseManager.ModuleIds == null ||
                                     DatabaseManager.ModuleIds.Contains(moduleId))
                                 {
-                                    Earside owner = dataRow.ConvertTo<string>("earside").Parse<Earside>();
+                                    Earside earside = dataRow.ConvertTo<string>("earside").Parse<Earside>();
                                     // Inserting at index 0 reverses the row order and matches Add,
                                     // which also puts a session first.
                                     m_sessions.Insert(0,
                                         new SQLiteSession(moduleId,
-                                            owner,
+                                            earside,
                                             this,
                                             dataRow));
                                 }
@@ -458,9 +458,9 @@ namespace Common.Data.SQLite
 
 
     /// <summary>
-    /// Extension class DataRowExstensions.
+    /// Extension class DataRowExtensions.
     /// </summary>
-    internal static class DataRowExstensions
+    internal static class DataRowExtensions
     {
         /// <summary>
         /// Converts to.

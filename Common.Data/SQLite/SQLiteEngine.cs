@@ -320,12 +320,12 @@ namespace Common.Data.SQLite
 					{
 						// The @0, @1 numbering depends on walking the same dictionary in the same
 						// order as the name loop above, so each index points to its own column.
-						int i2 = 0;
+						int parameterIndex = 0;
 						foreach (var val in data.Values)
 						{
 							object v = (object)val ?? DBNull.Value;
-							cmd.Parameters.Add(new SQLiteParameter('@' + i2.ToString(), m_typeMap[v.GetType()]) { Value = v });
-							++i2;
+							cmd.Parameters.Add(new SQLiteParameter('@' + parameterIndex.ToString(), m_typeMap[v.GetType()]) { Value = v });
+							++parameterIndex;
 						}
 
 						cmd.ExecuteNonQuery();
@@ -390,10 +390,10 @@ namespace Common.Data.SQLite
 					}
 				}
 
-				List<string> values2 = new List<string>();
+				List<string> parameterNames = new List<string>();
 				for (int i = 0; i < data.Count; ++i)
-					values2.Add('@' + i.ToString());
-				string vallist = string.Join(",", values2);
+					parameterNames.Add('@' + i.ToString());
+				string vallist = string.Join(",", parameterNames);
 
 				using (SQLiteCommand cmd = new SQLiteCommand("INSERT INTO " + tableName + "(" + names + ") VALUES(" + vallist + ");", m_cnn))
 				{
