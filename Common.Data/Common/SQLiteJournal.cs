@@ -71,15 +71,13 @@ namespace Common.Data.Common
 		/// </summary>
 		Dictionary<string, object> GetData() // Used to load and save the data from/into the database
 		{
-			byte[] data = TextData;
-
 			return new Dictionary<string, object>()
 			{
 				{ "guid", m_guid.ToString() },
 				{ "clientid", m_client.SqlId.ToString() },
 				{ "createdate", m_createDate.ToString("yyyy-MM-dd HH:mm:sss", System.Globalization.CultureInfo.InvariantCulture) },
 				{ "dataversion", m_dataVersion },
-				{ "data", data }
+				{ "data", TextData }
 			};
 		}
 

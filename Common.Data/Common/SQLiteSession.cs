@@ -158,7 +158,6 @@ namespace Common.Data.Common
 				m_dataSets.Clear();
 
 				DataTable dt = SQLiteDatabase.SQLiteEngine.GetDataTable("select * from tests where sessionid = '" + m_sqlId + "'");
-				bool readOnly = IsReadOnly;
 
 				foreach (DataRow row in dt.Rows)
 				{
