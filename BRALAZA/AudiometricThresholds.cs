@@ -188,20 +188,20 @@ public class AudiometricThresholds
         {
             // The value 999 marks a test frequency with no gap. A gap is filled in only where both
             // air and bone conduction were measured at a mapped frequency.
-            double[] ABGvalues1 = new double[] { 999, 999, 999, 999, 999, 999, 999, 999, 999 };
+            double[] measuredABG = new double[] { 999, 999, 999, 999, 999, 999, 999, 999, 999 };
             foreach (double f in bcFreq)
             {
                 if (NL3Constants.HztoHLFreqMap.TryGetValue(f, out int index) &&
                     acFreq.Contains(f))
                 {
-                    ABGvalues1[index] = acHL[Array.IndexOf(acFreq, f)]
+                    measuredABG[index] = acHL[Array.IndexOf(acFreq, f)]
                         - bcHL[Array.IndexOf(bcFreq, f)];
                 }
             }
             // Strip invalid thresholds based on null threshold value:
-            int[] validABGVals = [.. ABGvalues1.Select((v, i) => new { v, i }).Where(v => v.v != 999).Select(v => v.i)];
+            int[] validABGVals = [.. measuredABG.Select((v, i) => new { v, i }).Where(v => v.v != 999).Select(v => v.i)];
             double[] freqHLvals = [.. NL3Constants.HLFrequencyValues.Where((v, index) => validABGVals.Contains(index))];
-            ABGvalues1 = [.. ABGvalues1.Where((v, index) => validABGVals.Contains(index))];
+            measuredABG = [.. measuredABG.Where((v, index) => validABGVals.Contains(index))];
 
             // 125 Hz is not in the frequency map, so it is added separately at the front, but only
             // when both air and bone conduction exist there.
@@ -210,13 +210,13 @@ public class AudiometricThresholds
                 double[] fh = [125];
                 freqHLvals = [.. fh.Concat(freqHLvals)];
                 fh[0] = acHL[Array.IndexOf(acFreq, 125)] - bcHL[Array.IndexOf(bcFreq, 125)];
-                ABGvalues1 = [.. fh.Concat(ABGvalues1)];
+                measuredABG = [.. fh.Concat(measuredABG)];
             }
             // When the gaps already cover exactly the standard frequencies, they are returned
             // unsmoothed.
             if (NL3Constants.StdFrequencyValues.SequenceEqual(freqHLvals))
             {
-                double[] result = (double[])ABGvalues1.Clone();
+                double[] result = (double[])measuredABG.Clone();
                 return result;
             }
             else
@@ -224,21 +224,21 @@ public class AudiometricThresholds
                 // Otherwise the gaps are interpolated onto the nine frequencies. The interior
                 // points 1 to 7 are then smoothed with 0.25/0.5/0.25 weights, and the end points
                 // are left unchanged. For example, neighbours 10, 20 and 30 give 20.
-                double[] ABGvalue2 = Utils.ConvertToNLFreqsPchip(freqHLvals, ABGvalues1);
+                double[] interpolatedABG = Utils.ConvertToNLFreqsPchip(freqHLvals, measuredABG);
                 // Results go into a separate buffer first, so every point is smoothed from the
                 // unsmoothed values rather than from neighbours that were already updated.
-                double[] smoothABG = new double[ABGvalue2.Length];
+                double[] smoothABG = new double[interpolatedABG.Length];
                 for (int i = 1; i < 8; i++)
                 {
-                    smoothABG[i] = (0.25 * ABGvalue2[i - 1])
-                        + 0.5 * ABGvalue2[i]
-                        + 0.25 * ABGvalue2[i + 1];
+                    smoothABG[i] = (0.25 * interpolatedABG[i - 1])
+                        + 0.5 * interpolatedABG[i]
+                        + 0.25 * interpolatedABG[i + 1];
                 }
                 for (int i = 1; i < 8; i++)
                 {
-                    ABGvalue2[i] = smoothABG[i];
+                    interpolatedABG[i] = smoothABG[i];
                 }
-                return ABGvalue2;
+                return interpolatedABG;
             }
         }
     }

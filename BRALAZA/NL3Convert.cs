@@ -124,21 +124,21 @@ namespace BRALAZA
             // the same way PredictedRECD builds its own values.
             for (int i = 0; i < 19; i++)
                 recd_aver_medium_core[i] += NL3Constants.RECD_H1H2Values[i];
-            double[] redd_aver_medium_core = new double[19];
+            double[] client_redd = new double[19];
             // With no REDD supplied, the client's REDD is the average REDD shifted by how far the
             // client's RECD departs from the reference RECD. For example, an average REDD of 5, a
             // client RECD of 12 and a reference of 10 give 5 + 12 - 10 = 7.
             if (redd == null)
             {
                 for (int i = 0; i < 19; i++)
-                    redd_aver_medium_core[i] = redd_core[i] + recd.RECDValues[i] - recd_aver_medium_core[i];
+                    client_redd[i] = redd_core[i] + recd.RECDValues[i] - recd_aver_medium_core[i];
             }
             else
             {
                 // A REDD supplied by the caller is used as it is and replaces the RECD-based
                 // estimate completely. It must hold at least 19 values.
                 for (int i = 0; i < 19; i++)
-                    redd_aver_medium_core[i] = redd[i];
+                    client_redd[i] = redd[i];
             }
 
             // The result is the HL value plus (client REDD - average REDD). The average REDD
@@ -146,7 +146,7 @@ namespace BRALAZA
             // For example, HL 40 with a client REDD of 7 against an average of 5 gives 42.
             double[] ronlyspl = new double[19];
             for (int i = 0; i < 19; i++)
-                ronlyspl[i] = audHL.ACHLTHOB[i] + redd_aver_medium_core[i] - redd_core[i];
+                ronlyspl[i] = audHL.ACHLTHOB[i] + client_redd[i] - redd_core[i];
 
             double[] splHl = Utils.ConvertToHLFreqs(ronlyspl);
             return new AudiometricThresholds(NL3Constants.HLFrequencyValues, splHl);

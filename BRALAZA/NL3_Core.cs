@@ -454,32 +454,32 @@ namespace BRALAZA
         /// <param name="ageMonths">Age in months</param>
         private void SetREURValues(int ageMonths)
         {
-            int whichdata = 0; // indexed for each age-group
+            int ageBand = 0; // indexed for each age-group
             // The upper limits of the age bands are inclusive: up to 3, 6, 12, 24 and 36 months,
             // and everything older falls in the last band.
             if (ageMonths <= 3)
             {
-                whichdata = 0;
+                ageBand = 0;
             }
             else if (ageMonths <= 6)
             {
-                whichdata = 1;
+                ageBand = 1;
             }
             else if (ageMonths <= 12)
             {
-                whichdata = 2;
+                ageBand = 2;
             }
             else if (ageMonths <= 24)
             {
-                whichdata = 3;
+                ageBand = 3;
             }
             else if (ageMonths <= 36)
             {
-                whichdata = 4;
+                ageBand = 4;
             }
             else
             {
-                whichdata = 5;
+                ageBand = 5;
             }
 
             thisReurValues = new double[19];
@@ -488,7 +488,7 @@ namespace BRALAZA
                 // The middle index is the sum of the MicPosition and MicDirection enum values, so
                 // those enum numbers must line up with the layout of the middle dimension of the
                 // REURvalues table.
-                thisReurValues[f] = NL3Constants.REURvalues[whichdata, (int)this.thisMicPosition + (int)this.thisMicDirection, f];
+                thisReurValues[f] = NL3Constants.REURvalues[ageBand, (int)this.thisMicPosition + (int)this.thisMicDirection, f];
             }
 
         }
@@ -974,8 +974,8 @@ namespace BRALAZA
         private void setBWC()
         {
             double[] inBands = new double[19];
-            double[] mathematicalJunk = new double[19];
-            double[] denomValues = new double[19];
+            double[] channelPower = new double[19];
+            double[] bandPower = new double[19];
 
 
             // Channel i covers the range from inBands[i-1] to inBands[i], starting at 0 Hz and
@@ -991,11 +991,11 @@ namespace BRALAZA
             {
                 // The spectrum levels in SValues are converted from dB to linear power so that
                 // they can be summed.
-                denomValues[i] = Math.Pow(10.0, NL3Constants.SValues[i] / 10.0);
+                bandPower[i] = Math.Pow(10.0, NL3Constants.SValues[i] / 10.0);
             }
             for (int i = 1; i <= this.LimitingChannels; i++)
             {
-                mathematicalJunk[i] = 0.0;
+                channelPower[i] = 0.0;
                 for (int j = 0; j < 19; j++)
                 {
                     // The edges of third-octave band j lie half a third-octave either side of 125
@@ -1005,7 +1005,7 @@ namespace BRALAZA
                     // Each third-octave band's power is weighted by the fraction of its width that
                     // lies inside the channel, so a band split by a crossover is shared between
                     // the two channels it straddles.
-                    mathematicalJunk[i] += denomValues[j] * (Math.Max(0.0, Math.Min(Fhi, inBands[i]) - Math.Max(Flo, inBands[i - 1]))
+                    channelPower[i] += bandPower[j] * (Math.Max(0.0, Math.Min(Fhi, inBands[i]) - Math.Max(Flo, inBands[i - 1]))
                         / (Fhi - Flo));
                 }
                 for (int j = 0; j < 19; j++)
@@ -1018,7 +1018,7 @@ namespace BRALAZA
                         // The correction is 70 dB minus the channel's summed power in dB. A
                         // channel carrying more of the reference spectrum gets a smaller
                         // correction.
-                        bwc[j] = 70.0 - 10.0 * Math.Log10(mathematicalJunk[i]);
+                        bwc[j] = 70.0 - 10.0 * Math.Log10(channelPower[i]);
                     }
                 }
             }

@@ -25,12 +25,12 @@ namespace BRALAZA
             for (int j = 0; j < numOptions; j++)
             {
                 string moduleName;
-                NL3Module jType = (NL3Module)j;
-                if (jType == NL3Module.ComfortInNoise)
+                NL3Module moduleType = (NL3Module)j;
+                if (moduleType == NL3Module.ComfortInNoise)
                 {
                     moduleName = "CIN";
                 }
-                else if (jType == NL3Module.MinimalHearingLoss)
+                else if (moduleType == NL3Module.MinimalHearingLoss)
                 {
                     moduleName = "MHL";
                 }

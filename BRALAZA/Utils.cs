@@ -406,11 +406,11 @@ namespace BRALAZA
             }
             else
             {
-                double[] reir = CalculateRESR(hlTOF, abgTOF, channels, limiting, module);
+                double[] resr = CalculateRESR(hlTOF, abgTOF, channels, limiting, module);
                 for (int i = 0; i < 19; i++)
                 {
                     // Subtracts the RECD per band; recd must have 19 TOF-band entries.
-                    result[i] = reir[i] - recd[i];
+                    result[i] = resr[i] - recd[i];
                 }
             }
 
