@@ -216,8 +216,7 @@ public class AudiometricThresholds
             // unsmoothed.
             if (NL3Constants.StdFrequencyValues.SequenceEqual(freqHLvals))
             {
-                double[] result = (double[])measuredABG.Clone();
-                return result;
+                return (double[])measuredABG.Clone();
             }
             else
             {

@@ -239,8 +239,7 @@ namespace BRALAZA
             double[] interpTensor = new double[outputWeightsRows.Length];
             for (int i = 0; i < outputWeightsRows.Length; i++)
             {
-                double z = DotSimd(outputWeightsRows[i], outputRep) + outputBiasVec[i];
-                interpTensor[i] = z;
+                interpTensor[i] = DotSimd(outputWeightsRows[i], outputRep) + outputBiasVec[i];
             }
             // The output layer is also rectified, so each network gain is >= 0 before it is scaled
             // by 75 dB.
