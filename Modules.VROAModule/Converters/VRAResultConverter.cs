@@ -14,9 +14,9 @@ namespace Modules.VROAModule.Converters
         {
             // Cell result entries are unwrapped so one converter serves both them and plain
             // results.
-            if (value is LoggingCellViewModel.ResultPoint resultViewModel)
+            if (value is LoggingCellViewModel.ResultPoint resultPoint)
             {
-                value = resultViewModel.Result;
+                value = resultPoint.Result;
             }
 
             if (value is VRAResult vRAResult)

@@ -222,8 +222,8 @@ namespace Modules.VROAModule.ViewModels
         /// <summary>Deletes the given point if it is the column's newest scored one; returns it, else null.</summary>
         public VRAPoint DeleteLastPoint(VRAPoint point)
         {
-            var allPhysScoredPoints = EnumerateLastPoints();
-            var lastPoint = allPhysScoredPoints.FirstOrDefault();
+            var lastScoredPoints = EnumerateLastPoints();
+            var lastPoint = lastScoredPoints.FirstOrDefault();
 
             if (lastPoint == null || lastPoint != point)
             {
@@ -235,7 +235,7 @@ namespace Modules.VROAModule.ViewModels
             if (m_loggingVm.GetLogData(this)?.Points?.Remove(lastPoint) == true)
             {
                 // Check if we are at the very beginning of the logging (only one point entered, this point will be deleted)
-                if (allPhysScoredPoints.Count() == 1)
+                if (lastScoredPoints.Count() == 1)
                 {
                     // Will create a new empty "column"
                     foreach (var cell in Cells)

@@ -61,9 +61,9 @@ namespace Modules.VROAModule.ViewModels
         /// A change to the percentage or the enable flag starts a new block with a newly drawn
         /// position.
         /// </summary>
-        private void OnVraSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs agrs)
+        private void OnVraSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case nameof(m_vroaSettings.NoSoundTrialsPercent):
                 case nameof(m_vroaSettings.EnableNST):

@@ -126,7 +126,7 @@ namespace Modules.VROAModule.ViewModels
             get => ScreeningControl.IsFreehand;
         }
 
-        public override Action<bool, object> TestAction => (b, o) => ScreeningControl.PresentSignal(b, o);
+        public override Action<bool, object> TestAction => (test, arg) => ScreeningControl.PresentSignal(test, arg);
 
         /// <summary>
         /// Created on first access and kept for the view model's lifetime; the handler is attached

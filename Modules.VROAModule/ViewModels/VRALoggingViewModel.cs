@@ -297,8 +297,8 @@ namespace Modules.VROAModule.ViewModels
         // The four standard pitches are always present, even with no trials, so an empty test
         // still shows a table. Pitches from the logged points are added to them. For example,
         // points at 750 give 500, 750, 1000, 2000, 4000 after the distinct and sort step.
-        List<int> list1 = new List<int>(4) { 500, 1000, 2000, 4000 };
-        List<TransducerType> list2 = new List<TransducerType>();
+        List<int> allFrequencies = new List<int>(4) { 500, 1000, 2000, 4000 };
+        List<TransducerType> allTransducers = new List<TransducerType>();
         // Ear order follows the dual-graph switch, with the right ear first when it is set.
         // Binaural is only appended later, so it always sorts last unless the ears filter reorders
         // it.
@@ -319,9 +319,9 @@ namespace Modules.VROAModule.ViewModels
           {
             // No-sound control trials carry no real pitch, so they must not add a frequency
             // column. They are listed separately in the NST table.
-            IEnumerable<VRAPoint> source = extraData.Points.Where<VRAPoint>((Func<VRAPoint, bool>) (p => !p.IsNst));
-            list1.AddRange(source.Select<VRAPoint, int>((Func<VRAPoint, int>) (f => f.Frequency)));
-            list2.Add(extraData.TransducerType);
+            IEnumerable<VRAPoint> tonePoints = extraData.Points.Where<VRAPoint>((Func<VRAPoint, bool>) (p => !p.IsNst));
+            allFrequencies.AddRange(tonePoints.Select<VRAPoint, int>((Func<VRAPoint, int>) (f => f.Frequency)));
+            allTransducers.Add(extraData.TransducerType);
             if (extraData.Earside.IsBinaural())
               earsides.Add(Earside.Binaural);
           }
@@ -329,20 +329,20 @@ namespace Modules.VROAModule.ViewModels
 
         // With no logged outputs, the default output type stands in, so a fresh test still has one
         // table to show.
-        if (!list2.Any<TransducerType>())
-          list2.Add(this.VRACommonSettings.DefaultOutputType.TransducerType());
-        list1 = list1.Distinct<int>().OrderBy<int, int>((Func<int, int>) (f => f)).ToList<int>();
-        list2 = list2.Distinct<TransducerType>().OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (t => t))
+        if (!allTransducers.Any<TransducerType>())
+          allTransducers.Add(this.VRACommonSettings.DefaultOutputType.TransducerType());
+        allFrequencies = allFrequencies.Distinct<int>().OrderBy<int, int>((Func<int, int>) (f => f)).ToList<int>();
+        allTransducers = allTransducers.Distinct<TransducerType>().OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (t => t))
           .ToList<TransducerType>();
         earsides = earsides.Distinct<Earside>().ToList<Earside>();
         // A non-empty filter replaces the derived list entirely, so a filtered pitch or output
         // with no data still gets a column. An empty or null filter means no filtering.
         IList<int> frequenciesFilter = this.m_frequenciesFilter;
         if ((frequenciesFilter != null ? (frequenciesFilter.Any<int>() ? 1 : 0) : 0) != 0)
-          list1 = this.m_frequenciesFilter.OrderBy<int, int>((Func<int, int>) (x => x)).ToList<int>();
+          allFrequencies = this.m_frequenciesFilter.OrderBy<int, int>((Func<int, int>) (x => x)).ToList<int>();
         IList<TransducerType> transducersFilter = this.m_transducersFilter;
         if ((transducersFilter != null ? (transducersFilter.Any<TransducerType>() ? 1 : 0) : 0) != 0)
-          list2 = this.m_transducersFilter.OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (x => x)).ToList<TransducerType>();
+          allTransducers = this.m_transducersFilter.OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (x => x)).ToList<TransducerType>();
         IList<Earside> earsFilter = this.m_earsFilter;
         if ((earsFilter != null ? (earsFilter.Any<Earside>() ? 1 : 0) : 0) != 0)
           earsides = this.m_earsFilter.OrderBy<Earside, Earside>((Func<Earside, Earside>) (x => x),
@@ -351,36 +351,36 @@ namespace Modules.VROAModule.ViewModels
         // one group per value. The three loops below take the cross product of the groups. For
         // example, splitting by ear with two ears and four pitches gives two tables of four
         // columns each.
-        List<List<int>> list3 = !this.m_isSplitByFrequency ? new List<List<int>>(1) { list1 } : list1.Select<int, List<int>>((Func<int, List<int>>) (f => new List<int>() { f })).ToList<List<int>>();
-        List<List<TransducerType>> list4 = !this.m_isSplitByTransducer ? new List<List<TransducerType>>(1) { list2 } : list2.Select<TransducerType, List<TransducerType>>((Func<TransducerType, List<TransducerType>>) (t => new List<TransducerType>() { t })).ToList<List<TransducerType>>();
-        List<List<Earside>> list5 = !this.m_isSplitByEarside ? new List<List<Earside>>(1) { earsides } : earsides.Select<Earside, List<Earside>>((Func<Earside, List<Earside>>) (e => new List<Earside>() { e })).ToList<List<Earside>>();
+        List<List<int>> frequencyGroups = !this.m_isSplitByFrequency ? new List<List<int>>(1) { allFrequencies } : allFrequencies.Select<int, List<int>>((Func<int, List<int>>) (f => new List<int>() { f })).ToList<List<int>>();
+        List<List<TransducerType>> transducerGroups = !this.m_isSplitByTransducer ? new List<List<TransducerType>>(1) { allTransducers } : allTransducers.Select<TransducerType, List<TransducerType>>((Func<TransducerType, List<TransducerType>>) (t => new List<TransducerType>() { t })).ToList<List<TransducerType>>();
+        List<List<Earside>> earsideGroups = !this.m_isSplitByEarside ? new List<List<Earside>>(1) { earsides } : earsides.Select<Earside, List<Earside>>((Func<Earside, List<Earside>>) (e => new List<Earside>() { e })).ToList<List<Earside>>();
         // A binaural column is shown only when its output actually has binaural points logged.
         // These flags are computed once per build, so adding the first binaural point needs a
         // rebuild to make its columns appear.
         bool haveBinAC = this.GetLogData(Earside.Binaural, TransducerType.AC)?.Points?.Any<VRAPoint>() == true;
         bool haveBinBC = this.GetLogData(Earside.Binaural, TransducerType.Bone)?.Points?.Any<VRAPoint>() == true;
         bool haveBinFF = this.GetLogData(Earside.Binaural, TransducerType.FF)?.Points?.Any<VRAPoint>() == true;
-        foreach (List<int> frequencies in list3)
+        foreach (List<int> frequencies in frequencyGroups)
         {
-          foreach (List<TransducerType> transducers in list4)
+          foreach (List<TransducerType> transducers in transducerGroups)
           {
-            foreach (List<Earside> earsides1 in list5)
+            foreach (List<Earside> groupEarsides in earsideGroups)
             {
-              bool isOnlyBoth = earsides1.Count == 1 && earsides1[0].IsBinaural();
+              bool isOnlyBoth = groupEarsides.Count == 1 && groupEarsides[0].IsBinaural();
               // Builds one column per (frequency, output, ear) combination. Single-side ears
               // always get a column. A binaural column is kept when the table holds only binaural,
               // or when that output has binaural points logged. The check is per output and not
               // per ear, so Left/Right columns are never dropped by it.
-              List<LoggingColumnViewModel> list6 = frequencies.SelectMany<int, (int, TransducerType, Earside)>((Func<int, IEnumerable<ValueTuple<int, TransducerType, Earside>>>) (f => transducers.SelectMany<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>((Func<TransducerType, IEnumerable<Earside>>) (t => earsides1), (Func<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>) ((t, e) => new ValueTuple<int, TransducerType, Earside>(f, t, e)))))
+              List<LoggingColumnViewModel> columns = frequencies.SelectMany<int, (int, TransducerType, Earside)>((Func<int, IEnumerable<ValueTuple<int, TransducerType, Earside>>>) (f => transducers.SelectMany<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>((Func<TransducerType, IEnumerable<Earside>>) (t => groupEarsides), (Func<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>) ((t, e) => new ValueTuple<int, TransducerType, Earside>(f, t, e)))))
                 .Where<(int, TransducerType, Earside)>((Func<(int, TransducerType, Earside), bool>) (x => x.Item3.IsSingleSide() | isOnlyBoth
                     || x.Item2.IsAC() & haveBinAC || x.Item2.IsBC() & haveBinBC || x.Item2.IsFF() & haveBinFF))
                 .Select<(int, TransducerType, Earside), LoggingColumnViewModel>(
                   (Func<(int, TransducerType, Earside), LoggingColumnViewModel>) (x => new LoggingColumnViewModel(this, x.Item1, x.Item3, x.Item2))).ToList<LoggingColumnViewModel>();
               // Groups whose columns were all filtered out, such as a binaural-only group with no
               // binaural data, produce no empty table.
-              if (list6.Any<LoggingColumnViewModel>())
+              if (columns.Any<LoggingColumnViewModel>())
               {
-                LoggingTableViewModel table = new LoggingTableViewModel(this, list6);
+                LoggingTableViewModel table = new LoggingTableViewModel(this, columns);
                 this.LoggingTables.Add(table);
               }
             }
@@ -474,10 +474,10 @@ namespace Modules.VROAModule.ViewModels
         foreach (VRAPoint p in orderedEnumerable)
           this.NstTable.Add(new LoggingNstViewModel(++index, p.Result));
         this.NstTotalX = vraPointList.Count;
-        int num = vraPointList.Where<VRAPoint>((Func<VRAPoint, bool>) (p => p.Result.IsResponse())).Count();
+        int responseCount = vraPointList.Where<VRAPoint>((Func<VRAPoint, bool>) (p => p.Result.IsResponse())).Count();
         // Percentage of the NST trials that got a response. For example, 1 response out of 4
         // trials gives 25.0.
-        this.NstXPct = (double) num / (double) this.NstTotalX * 100.0;
+        this.NstXPct = (double) responseCount / (double) this.NstTotalX * 100.0;
       }
     }
 
