@@ -65,7 +65,7 @@ namespace Modules.VROAModule.ViewModels
       {
         VRALoggingViewModel.m_isTelemetrySent = true;
         this.m_moduleController
-          ?.TelemetryControl?.Event("VRA", "Using VRA Logging", (IDictionary<string, object>) null);
+          ?.TelemetryControl?.Event("VRA", "Using VRA Logging", null);
       }
     }
 
@@ -121,8 +121,7 @@ namespace Modules.VROAModule.ViewModels
 
     public AudiometryCurveData GetCurveData(Earside e, TransducerType t)
     {
-      return this.DataSet?.FirstOrDefault<AudiometryCurveData>((Func<AudiometryCurveData, bool>)
-        (c => c.Earside == e && c.TransducerType == t));
+      return this.DataSet?.FirstOrDefault<AudiometryCurveData>(c => c.Earside == e && c.TransducerType == t);
     }
 
     public VRALogData GetLogData(Earside e, TransducerType t)
@@ -289,7 +288,7 @@ namespace Modules.VROAModule.ViewModels
       // Collection notifications are held back while the tables are rebuilt, so the view sees one
       // refresh instead of one per table. The early return inside the using block still ends the
       // suppression.
-      using (new SuppressCollectionNotifications((ISuppressableNotifications) this.LoggingTables, true))
+      using (new SuppressCollectionNotifications(this.LoggingTables, true))
       {
         this.LoggingTables.Clear();
         if (this.DataSet == null)
@@ -313,14 +312,14 @@ namespace Modules.VROAModule.ViewModels
               Earside.Right,
               Earside.Left
             };
-        foreach (AudiometryCurveData audiometryCurveData in (CollectionDataSet<AudiometryCurveData>) this.DataSet)
+        foreach (AudiometryCurveData audiometryCurveData in this.DataSet)
         {
           if (audiometryCurveData?.ExtraData is VRALogData extraData)
           {
             // No-sound control trials carry no real pitch, so they must not add a frequency
             // column. They are listed separately in the NST table.
-            IEnumerable<VRAPoint> tonePoints = extraData.Points.Where<VRAPoint>((Func<VRAPoint, bool>) (p => !p.IsNst));
-            allFrequencies.AddRange(tonePoints.Select<VRAPoint, int>((Func<VRAPoint, int>) (f => f.Frequency)));
+            IEnumerable<VRAPoint> tonePoints = extraData.Points.Where<VRAPoint>(p => !p.IsNst);
+            allFrequencies.AddRange(tonePoints.Select<VRAPoint, int>(f => f.Frequency));
             allTransducers.Add(extraData.TransducerType);
             if (extraData.Earside.IsBinaural())
               earsides.Add(Earside.Binaural);
@@ -331,29 +330,29 @@ namespace Modules.VROAModule.ViewModels
         // table to show.
         if (!allTransducers.Any<TransducerType>())
           allTransducers.Add(this.VRACommonSettings.DefaultOutputType.TransducerType());
-        allFrequencies = allFrequencies.Distinct<int>().OrderBy<int, int>((Func<int, int>) (f => f)).ToList<int>();
-        allTransducers = allTransducers.Distinct<TransducerType>().OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (t => t))
+        allFrequencies = allFrequencies.Distinct<int>().OrderBy<int, int>(f => f).ToList<int>();
+        allTransducers = allTransducers.Distinct<TransducerType>().OrderBy<TransducerType, TransducerType>(t => t)
           .ToList<TransducerType>();
         earsides = earsides.Distinct<Earside>().ToList<Earside>();
         // A non-empty filter replaces the derived list entirely, so a filtered pitch or output
         // with no data still gets a column. An empty or null filter means no filtering.
         IList<int> frequenciesFilter = this.m_frequenciesFilter;
         if ((frequenciesFilter != null ? (frequenciesFilter.Any<int>() ? 1 : 0) : 0) != 0)
-          allFrequencies = this.m_frequenciesFilter.OrderBy<int, int>((Func<int, int>) (x => x)).ToList<int>();
+          allFrequencies = this.m_frequenciesFilter.OrderBy<int, int>(x => x).ToList<int>();
         IList<TransducerType> transducersFilter = this.m_transducersFilter;
         if ((transducersFilter != null ? (transducersFilter.Any<TransducerType>() ? 1 : 0) : 0) != 0)
-          allTransducers = this.m_transducersFilter.OrderBy<TransducerType, TransducerType>((Func<TransducerType, TransducerType>) (x => x)).ToList<TransducerType>();
+          allTransducers = this.m_transducersFilter.OrderBy<TransducerType, TransducerType>(x => x).ToList<TransducerType>();
         IList<Earside> earsFilter = this.m_earsFilter;
         if ((earsFilter != null ? (earsFilter.Any<Earside>() ? 1 : 0) : 0) != 0)
-          earsides = this.m_earsFilter.OrderBy<Earside, Earside>((Func<Earside, Earside>) (x => x),
-            (IComparer<Earside>) new EarsideComparer(this.GeneralSettings.SwitchDualGraphs)).ToList<Earside>();
+          earsides = this.m_earsFilter.OrderBy<Earside, Earside>(x => x,
+            new EarsideComparer(this.GeneralSettings.SwitchDualGraphs)).ToList<Earside>();
         // Without a split, all values share one group, which gives a single table. A split gives
         // one group per value. The three loops below take the cross product of the groups. For
         // example, splitting by ear with two ears and four pitches gives two tables of four
         // columns each.
-        List<List<int>> frequencyGroups = !this.m_isSplitByFrequency ? new List<List<int>>(1) { allFrequencies } : allFrequencies.Select<int, List<int>>((Func<int, List<int>>) (f => new List<int>() { f })).ToList<List<int>>();
-        List<List<TransducerType>> transducerGroups = !this.m_isSplitByTransducer ? new List<List<TransducerType>>(1) { allTransducers } : allTransducers.Select<TransducerType, List<TransducerType>>((Func<TransducerType, List<TransducerType>>) (t => new List<TransducerType>() { t })).ToList<List<TransducerType>>();
-        List<List<Earside>> earsideGroups = !this.m_isSplitByEarside ? new List<List<Earside>>(1) { earsides } : earsides.Select<Earside, List<Earside>>((Func<Earside, List<Earside>>) (e => new List<Earside>() { e })).ToList<List<Earside>>();
+        List<List<int>> frequencyGroups = !this.m_isSplitByFrequency ? new List<List<int>>(1) { allFrequencies } : allFrequencies.Select<int, List<int>>(f => new List<int>() { f }).ToList<List<int>>();
+        List<List<TransducerType>> transducerGroups = !this.m_isSplitByTransducer ? new List<List<TransducerType>>(1) { allTransducers } : allTransducers.Select<TransducerType, List<TransducerType>>(t => new List<TransducerType>() { t }).ToList<List<TransducerType>>();
+        List<List<Earside>> earsideGroups = !this.m_isSplitByEarside ? new List<List<Earside>>(1) { earsides } : earsides.Select<Earside, List<Earside>>(e => new List<Earside>() { e }).ToList<List<Earside>>();
         // A binaural column is shown only when its output actually has binaural points logged.
         // These flags are computed once per build, so adding the first binaural point needs a
         // rebuild to make its columns appear.
@@ -371,11 +370,11 @@ namespace Modules.VROAModule.ViewModels
               // always get a column. A binaural column is kept when the table holds only binaural,
               // or when that output has binaural points logged. The check is per output and not
               // per ear, so Left/Right columns are never dropped by it.
-              List<LoggingColumnViewModel> columns = frequencies.SelectMany<int, (int, TransducerType, Earside)>((Func<int, IEnumerable<ValueTuple<int, TransducerType, Earside>>>) (f => transducers.SelectMany<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>((Func<TransducerType, IEnumerable<Earside>>) (t => groupEarsides), (Func<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>) ((t, e) => new ValueTuple<int, TransducerType, Earside>(f, t, e)))))
-                .Where<(int, TransducerType, Earside)>((Func<(int, TransducerType, Earside), bool>) (x => x.Item3.IsSingleSide() | isOnlyBoth
-                    || x.Item2.IsAC() & haveBinAC || x.Item2.IsBC() & haveBinBC || x.Item2.IsFF() & haveBinFF))
+              List<LoggingColumnViewModel> columns = frequencies.SelectMany<int, (int, TransducerType, Earside)>(f => transducers.SelectMany<TransducerType, Earside, ValueTuple<int, TransducerType, Earside>>(t => groupEarsides, (t, e) => new ValueTuple<int, TransducerType, Earside>(f, t, e)))
+                .Where<(int, TransducerType, Earside)>(x => x.Item3.IsSingleSide() | isOnlyBoth
+                    || x.Item2.IsAC() & haveBinAC || x.Item2.IsBC() & haveBinBC || x.Item2.IsFF() & haveBinFF)
                 .Select<(int, TransducerType, Earside), LoggingColumnViewModel>(
-                  (Func<(int, TransducerType, Earside), LoggingColumnViewModel>) (x => new LoggingColumnViewModel(this, x.Item1, x.Item3, x.Item2))).ToList<LoggingColumnViewModel>();
+                  x => new LoggingColumnViewModel(this, x.Item1, x.Item3, x.Item2)).ToList<LoggingColumnViewModel>();
               // Groups whose columns were all filtered out, such as a binaural-only group with no
               // binaural data, produce no empty table.
               if (columns.Any<LoggingColumnViewModel>())
@@ -397,7 +396,7 @@ namespace Modules.VROAModule.ViewModels
     private LoggingTableViewModel FindTable(int frequency, Earside earside, TransducerType transducerType)
     {
       return this.LoggingTables.FirstOrDefault<LoggingTableViewModel>(
-        (Func<LoggingTableViewModel, bool>) (t => t.Equals(frequency, earside, transducerType)));
+        t => t.Equals(frequency, earside, transducerType));
     }
 
     public void AddLogPoint(LoggingPointViewModel point)
@@ -440,21 +439,21 @@ namespace Modules.VROAModule.ViewModels
 
     private void BuildNstTable()
     {
-      using (new SuppressCollectionNotifications((ISuppressableNotifications) this.NstTable, true))
+      using (new SuppressCollectionNotifications(this.NstTable, true))
       {
         this.NstTable.Clear();
         this.NstTotalX = 0;
         this.NstXPct = 0.0;
         if (this.DataSet == null)
           return;
-        List<VRAPoint> vraPointList = (List<VRAPoint>) null;
-        foreach (AudiometryCurveData audiometryCurveData in (CollectionDataSet<AudiometryCurveData>) this.DataSet)
+        List<VRAPoint> vraPointList = null;
+        foreach (AudiometryCurveData audiometryCurveData in this.DataSet)
         {
           if (audiometryCurveData?.ExtraData is VRALogData extraData && extraData.Points != null)
           {
             // Only valid NST results are counted. Invalid ones are left out of both the list and
             // the rate.
-            IEnumerable<VRAPoint> vraPoints = extraData.Points.Where<VRAPoint>((Func<VRAPoint, bool>) (p => p.Result.IsTestValid() && p.IsNst));
+            IEnumerable<VRAPoint> vraPoints = extraData.Points.Where<VRAPoint>(p => p.Result.IsTestValid() && p.IsNst);
             if (vraPoints != null && vraPoints.Any<VRAPoint>())
             {
               if (vraPointList == null)
@@ -469,12 +468,12 @@ namespace Modules.VROAModule.ViewModels
         if (vraPointList == null)
           return;
         // Rows are numbered from 1 in creation order across all curves, not per curve.
-        IOrderedEnumerable<VRAPoint> orderedEnumerable = vraPointList.OrderBy<VRAPoint, long>((Func<VRAPoint, long>) (p => p.CreatedTime));
+        IOrderedEnumerable<VRAPoint> orderedEnumerable = vraPointList.OrderBy<VRAPoint, long>(p => p.CreatedTime);
         int index = 0;
         foreach (VRAPoint p in orderedEnumerable)
           this.NstTable.Add(new LoggingNstViewModel(++index, p.Result));
         this.NstTotalX = vraPointList.Count;
-        int responseCount = vraPointList.Where<VRAPoint>((Func<VRAPoint, bool>) (p => p.Result.IsResponse())).Count();
+        int responseCount = vraPointList.Where<VRAPoint>(p => p.Result.IsResponse()).Count();
         // Percentage of the NST trials that got a response. For example, 1 response out of 4
         // trials gives 25.0.
         this.NstXPct = (double) responseCount / (double) this.NstTotalX * 100.0;
