@@ -19,7 +19,7 @@ namespace Modules.VROAModule.Converters
                 value = resultPoint.Result;
             }
 
-            if (value is VRAResult vRAResult)
+            if (value is VRAResult)
             {
                 if (targetType == typeof(Brush))
                 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Common.Lib.Tools;
 using Newtonsoft.Json;
-using Modules.VROAModule.ViewModels;
 
 namespace Modules.VROAModule.ViewModels
 {

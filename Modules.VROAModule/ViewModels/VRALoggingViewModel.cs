@@ -379,8 +379,7 @@ namespace Modules.VROAModule.ViewModels
               // binaural data, produce no empty table.
               if (columns.Any<LoggingColumnViewModel>())
               {
-                LoggingTableViewModel table = new LoggingTableViewModel(this, columns);
-                this.LoggingTables.Add(table);
+                this.LoggingTables.Add(new LoggingTableViewModel(this, columns));
               }
             }
           }
@@ -468,9 +467,8 @@ namespace Modules.VROAModule.ViewModels
         if (vraPointList == null)
           return;
         // Rows are numbered from 1 in creation order across all curves, not per curve.
-        IOrderedEnumerable<VRAPoint> orderedEnumerable = vraPointList.OrderBy<VRAPoint, long>(p => p.CreatedTime);
         int index = 0;
-        foreach (VRAPoint p in orderedEnumerable)
+        foreach (VRAPoint p in vraPointList.OrderBy<VRAPoint, long>(p => p.CreatedTime))
           this.NstTable.Add(new LoggingNstViewModel(++index, p.Result));
         this.NstTotalX = vraPointList.Count;
         int responseCount = vraPointList.Where<VRAPoint>(p => p.Result.IsResponse()).Count();
