@@ -242,10 +242,10 @@ namespace Cores.AudCore
             }
         }
 
-        internal void UpdateLevels(Earside earsdie)
+        internal void UpdateLevels(Earside earside)
         {
             // A dual-like side is split into separate Left and Right passes.
-            if (earsdie.IsLikeDualSide())
+            if (earside.IsLikeDualSide())
             {
                 UpdateLevels(Earside.Left);
                 UpdateLevels(Earside.Right);
@@ -270,7 +270,7 @@ namespace Cores.AudCore
                     double finalLevel = -1000;
                     for (signalIndex = 0; signalIndex < m_signals.Count; signalIndex++)
                     {
-                        double level = ((TinnitusSignal)m_signals[signalIndex]).GetCompensatedLevel(earsdie);
+                        double level = ((TinnitusSignal)m_signals[signalIndex]).GetCompensatedLevel(earside);
                         if (finalLevel < level)
                             finalLevel = level;
                     }
@@ -278,15 +278,15 @@ namespace Cores.AudCore
                         IList<ISignalChannel> channels = m_audiometer.Channels;
                         GC.KeepAlive(this);
                         // The side value is used as the channel index.
-                        channels[(int)earsdie].Level = finalLevel;
+                        channels[(int)earside].Level = finalLevel;
                     }
                     // Each signal's offset is its level minus the channel level, so it is always 0
                     // or below. For example, with signals at 40 and 30 the channel is set to 40
                     // and the offsets are 0 and -10.
                     for (signalIndex = 0; signalIndex < m_signals.Count; signalIndex++)
                     {
-                        ((TinnitusSignal)m_signals[signalIndex]).SetExternalLevelOffset(earsdie,
-                            ((TinnitusSignal)m_signals[signalIndex]).GetCompensatedLevel(earsdie) - finalLevel);
+                        ((TinnitusSignal)m_signals[signalIndex]).SetExternalLevelOffset(earside,
+                            ((TinnitusSignal)m_signals[signalIndex]).GetCompensatedLevel(earside) - finalLevel);
                     }
                     GC.KeepAlive(this);
                 }
@@ -350,23 +350,23 @@ namespace Cores.AudCore
                     transducer = Transducer;
 
                     double currentMaxOffset, maximumOffset;
-                    int values, frequency;
+                    int frequency, frequencyIndex;
                     for (index = 0; index < 2; index++)
                     {
                         maximumOffset = -1000;
-                        for (frequency = 0; frequency < transducer.Frequencies.Count; frequency++)
+                        for (frequencyIndex = 0; frequencyIndex < transducer.Frequencies.Count; frequencyIndex++)
                         {
-                            values = transducer.Frequencies[frequency];
+                            frequency = transducer.Frequencies[frequencyIndex];
                             // Only transducer frequencies from 125 to m_maxFrequency inclusive
                             // count; if none match, the stored offset stays -1000.
-                            if (values >= 125 && values <= m_maxFrequency)
+                            if (frequency >= 125 && frequency <= m_maxFrequency)
                             {
                                 {
                                     {
                                         BaseAudiometer audiometer1 = m_audiometer;
                                         AudioMode? audioMode6 = (AudioMode?)AudioMode.Playback;
                                         SignalType? signalType3 = (SignalType?)SignalType.Wave;
-                                        int? outputfrequency3 = (int?)values;
+                                        int? outputfrequency3 = (int?)frequency;
                                         ITransducer transducer4 = transducer;
                                         ISignalChannel channel1 = m_audiometer.Channels[0];
                                         GC.KeepAlive(this);
