@@ -363,16 +363,11 @@ namespace Cores.AudCore
                             {
                                 {
                                     {
-                                        BaseAudiometer audiometer1 = m_audiometer;
-                                        AudioMode? audioMode6 = (AudioMode?)AudioMode.Playback;
-                                        SignalType? signalType3 = (SignalType?)SignalType.Wave;
-                                        int? outputfrequency3 = (int?)frequency;
-                                        ITransducer transducer4 = transducer;
                                         ISignalChannel channel1 = m_audiometer.Channels[0];
                                         GC.KeepAlive(this);
                                         // Each frequency's offset is calculated for a Wave signal
                                         // in Playback mode, whatever signal is currently set.
-                                        currentMaxOffset = audiometer1.CalculateTargetOffset(channel1, (Earside)index, transducer4, outputfrequency3, signalType3, audioMode6);
+                                        currentMaxOffset = m_audiometer.CalculateTargetOffset(channel1, (Earside)index, transducer, frequency, SignalType.Wave, AudioMode.Playback);
                                     }
                                     if (maximumOffset > currentMaxOffset)
                                         maxOffset = maximumOffset;
@@ -395,7 +390,6 @@ namespace Cores.AudCore
         private void OnSignalPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             int index;
-            SuspendUpdate _updater_ = null;
             BaseAudiometer port = m_audiometer;
             if (port != null && port.IsActive)
             {
@@ -411,7 +405,7 @@ namespace Cores.AudCore
                     }
                     // The level update runs inside a SuspendUpdate scope, which combines the
                     // channel writes into a single update.
-                    using ((_updater_ = new SuspendUpdate(m_audiometer)))
+                    using (new SuspendUpdate(m_audiometer))
                     {
                         UpdateLevels(Earside.Binaural);
                     }
