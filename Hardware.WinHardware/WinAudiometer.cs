@@ -25,7 +25,7 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
         this.m_deviceName = null;
         // Set only once the name is built, so a throw while building it disposes the base before
         // the exception leaves the constructor.
-        bool flag = false;
+        bool constructed = false;
         try
         {
         // Appending HardwareId keeps names apart for devices sharing the same Id; without it only
@@ -39,11 +39,11 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
                 this.m_deviceName = FileHelper.GetSafeFileName(this.Hardware.Id, true);
         }
         GC.KeepAlive(this);
-        flag = true;
+        constructed = true;
         }
     finally
     {
-            if (!flag)
+            if (!constructed)
         {
                 base.Dispose(true);
         }
@@ -99,9 +99,9 @@ public unsafe partial class WinAudiometer : BaseAudiometer, IAudiometer
     /// Lets native faults during cleanup reach this method instead of bypassing it.
     /// </summary>
     [HandleProcessCorruptedStateExceptions]
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
-        if (A_0)
+        if (disposing)
         {
             try
             {
