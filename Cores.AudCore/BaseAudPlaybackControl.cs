@@ -71,9 +71,9 @@ namespace Cores.AudCore
 
         #region IAudioPlaybackControl Members
 
-        /// <target>Gets or sets output type.</target>
+        /// <summary>Gets or sets output type.</summary>
         /// 
-        /// <seealso>Iaudiometer.signal Type</seealso>
+        /// <seealso>IPlaybackControl.OutputType</seealso>
         public virtual OutputType OutputType
         {
             get
@@ -95,14 +95,14 @@ namespace Cores.AudCore
                 ResumeUpdate(true);
             }
         }
-        /// <target>Sets selected output.</target>
+        /// <summary>Sets selected output.</summary>
         /// 
-        /// <seealso>IAudiometer.Output Type</seealso>
+        /// <seealso>IPlaybackControl.OutputType</seealso>
         protected abstract void SetOutputType(OutputType outputType);
 
-        /// <target>Gets or sets signal type.</target>
+        /// <summary>Gets or sets signal type.</summary>
         /// 
-        /// <seealso>IAudiometer.Signal Type</seealso>
+        /// <seealso>IPlaybackControl.SignalType</seealso>
         public virtual SignalType SignalType
         {
             get
@@ -125,9 +125,9 @@ namespace Cores.AudCore
             }
         }
 
-        /// <target>Gets or sets signal frequency.</target>
+        /// <summary>Gets or sets signal frequency.</summary>
         /// 
-        /// <seealso>IAudiometer.Frequency</seealso>
+        /// <seealso>IPlaybackControl.Frequency</seealso>
         public virtual int Frequency
         {
             get
@@ -149,9 +149,9 @@ namespace Cores.AudCore
             }
         }
 
-        /// <target>Gets or sets test signal level.</target>
+        /// <summary>Gets or sets test signal level.</summary>
         /// 
-        /// <seealso>IAudiometer.Level</seealso>
+        /// <seealso>IPlaybackControl.Level</seealso>
         public virtual double Level
         {
             get
