@@ -232,7 +232,7 @@ namespace Common.TargetCalculator
             double[] gain19Max = null;
             double[] gain19Min = null;
             var thresholds9 = new double[9];
-            var hal = new double[9];
+            var boneThresholds9 = new double[9];
             var xoverAd9 = new double[9];
             var compressionThresholds19 = new double[19];
             var recdt19 = new double[19];
@@ -258,7 +258,7 @@ namespace Common.TargetCalculator
             }
 
             // Returns null when there is no usable air-conduction audiogram for this ear.
-            if (!InitializeArrays(earside, thresholds9, hal, xoverAd9))
+            if (!InitializeArrays(earside, thresholds9, boneThresholds9, xoverAd9))
             {
                 return null;
             }
@@ -323,17 +323,17 @@ namespace Common.TargetCalculator
                 switch (fittingCurveType)
                 {
                     case FittingCurveType.Reig:
-                        NalNl2Imports.RealEarInsertionGain_NL2(gain19, thresholds9, hal, inputLevel, limit, count,
+                        NalNl2Imports.RealEarInsertionGain_NL2(gain19, thresholds9, boneThresholds9, inputLevel, limit, count,
                             referenceOrientation, referencePosition, xoverAd9, hearingAidNumber);
                         break;
 
                     case FittingCurveType.Reag:
-                        NalNl2Imports.RealEarAidedGain_NL2(gain19, thresholds9, hal, inputLevel, limit, count,
+                        NalNl2Imports.RealEarAidedGain_NL2(gain19, thresholds9, boneThresholds9, inputLevel, limit, count,
                             referenceOrientation, referencePosition, xoverAd9, hearingAidNumber);
                         break;
 
                     case FittingCurveType.Reag2Ao:
-                        NalNl2Imports.RealEarAidedGain_NL2(gain19, thresholds9, hal, inputLevel, limit, count,
+                        NalNl2Imports.RealEarAidedGain_NL2(gain19, thresholds9, boneThresholds9, inputLevel, limit, count,
                             referenceOrientation, referencePosition, xoverAd9, hearingAidNumber);
                         // For this curve the target is aided output, not gain: adding the input
                         // level turns each gain value into an output level, for example 20 dB gain
@@ -347,7 +347,7 @@ namespace Common.TargetCalculator
                         gain19Max = new double[19];
                         gain19Min = new double[19];
                         var dummyArray19 = new double[19];
-                        NalNl2Imports.Speech_o_Gram_NL2(gain19, gain19Max, gain19Min, dummyArray19, thresholds9, hal,
+                        NalNl2Imports.Speech_o_Gram_NL2(gain19, gain19Max, gain19Min, dummyArray19, thresholds9, boneThresholds9,
                             inputLevel, limit, count,
                             referenceOrientation, referencePosition, xoverAd9, hearingAidNumber);
                         // This curve is drawn 10 dB above the library's speech-o-gram values; the
@@ -357,13 +357,13 @@ namespace Common.TargetCalculator
                         break;
 
                     case FittingCurveType.Tcc2ccGain:
-                        NalNl2Imports.TccCouplerGain_NL2(gain19, thresholds9, hal, inputLevel, limit, count,
+                        NalNl2Imports.TccCouplerGain_NL2(gain19, thresholds9, boneThresholds9, inputLevel, limit, count,
                             referenceOrientation, referencePosition, ConvertNALTargetType(), type, xoverAd9,
                             hearingAidNumber, tubing, ventout, 0, new int[19]);
                         break;
 
                     case FittingCurveType.Mpo2ccAcoustic:
-                        NalNl2Imports.getMPO_NL2(gain19, 1, thresholds9, hal, count, limit);
+                        NalNl2Imports.getMPO_NL2(gain19, 1, thresholds9, boneThresholds9, count, limit);
                         break;
                 }
             }
@@ -820,11 +820,11 @@ namespace Common.TargetCalculator
         /// Every band starts at 999, so bands with no usable measurement stay marked as missing.
         /// Returns false when there is no data set or no usable air-conduction audiogram.
         /// </summary>
-        private bool InitializeArrays(Earside earside, double[] thresholds9, double[] hal, double[] xoverAd9)
+        private bool InitializeArrays(Earside earside, double[] thresholds9, double[] boneThresholds9, double[] xoverAd9)
         {
             for (var i = 0; i < thresholds9.Length; i++)
             {
-                thresholds9[i] = hal[i] = xoverAd9[i] = MISSING_VALUE;
+                thresholds9[i] = boneThresholds9[i] = xoverAd9[i] = MISSING_VALUE;
             }
 
             var dataSet = m_dataSet;
@@ -905,7 +905,7 @@ namespace Common.TargetCalculator
                         if (index == -1)
                             continue;
 
-                        hal[index] = lev.Level;
+                        boneThresholds9[index] = lev.Level;
                     }
                 }
             }
